@@ -1,0 +1,213 @@
+using System;
+using System.Collections;
+
+using UnityEngine;
+using ObtaNo;
+
+
+/// <summary>
+/// A single error popup showing one message over a full-screen backdrop, using the static assets
+/// filled by BMAssets.
+/// </summary>
+public class BMErrorBox:MonoBehaviour
+{
+
+	/// <summary>
+	/// Instance. Single Ton
+	/// </summary>
+	protected static BMErrorBox instance;
+
+	/// <summary>
+	/// The device that is giving the error.
+	/// </summary>
+	protected BMDevice device;
+
+
+	/// <summary>
+	/// The message.
+	/// </summary>
+	protected string message;
+
+
+
+
+
+
+	/**
+	 * ASSETS 
+	 */ 
+	public static Texture2D FullScreenBG;
+	public static Texture2D background;
+	public static Texture2D closeButton;
+	public static Font font;
+
+	/**
+	 * DERIVED ASSETS 
+	 */ 
+	public static GUIStyle style;
+
+
+	/*
+	 * TWEEN PROPERTIES 
+	 */ 
+	protected float alpha=0;
+	protected float bgAlpha =0;
+
+
+	public BMErrorBox ()
+	{
+	}
+
+
+	/// <summary>
+	/// Only allow one error box
+	/// </summary>
+	public static void ShowError(string msg){
+
+
+		// While one is visible, later errors are dropped rather than queued, so the first message
+		// wins. After Hide, Unity treats the destroyed instance as null.
+		if(instance != null){
+			return;
+		}
+
+		GameObject obj = new GameObject();
+
+		instance = obj.AddComponent<BMErrorBox>();
+
+		// Set before Start or OnGUI run, so the first frame already has the message.
+		instance.message = msg;
+
+	}
+
+
+
+	/// <summary>
+	/// STart things up
+	/// </summary>
+	protected void Start(){
+
+		// The backdrop fades in over 0.5 s on unscaled time, so it still animates when the game is
+		// paused by timeScale.
+		ObtaNo.BMiTween.ValueTo( this.gameObject, ObtaNo.BMiTween.Hash("from",bgAlpha,"to",1,"onupdate","OnUpdateBG","name","bgAlpha","time",.5f,"ignoretimescale",true,"easetype",ObtaNo.BMiTween.EaseType.easeOutSine));
+
+		// The panel fade starts 0.35 s after the backdrop fade.
+		StartCoroutine( delayAlpha(0.35f,1f) );
+	}
+
+
+	/// <summary>
+	/// Hide the message box.
+	/// </summary>
+	protected void Hide(){
+		// Closing also clears the connection's fatal error flag.
+		BMConnection.getInstance ().hasFatalError = false;
+		UnityEngine.Object.Destroy (this.gameObject);
+	}
+
+
+	/// <summary>
+	/// Delays Alpha change.
+	/// </summary>
+	/// <returns>The alpha.</returns>
+	/// <param name="delay">Delay.</param>
+	/// <param name="target">Target.</param>
+	protected IEnumerator delayAlpha(float delay,float target){
+		float st = Time.realtimeSinceStartup;
+		// Waits on real time, so a paused timeScale does not stretch the delay.
+		while ( Time.realtimeSinceStartup < st + delay) {
+			yield return new WaitForEndOfFrame();
+		}
+
+
+		ObtaNo.BMiTween.ValueTo( this.gameObject, ObtaNo.BMiTween.Hash("from",alpha,"to",target,"onupdate","OnUpdateAlpha","name","alpha","time",.5f,"ignoretimescale",true, "oncomplete", "OnCompleteAlpha", "easetype", ObtaNo.BMiTween.EaseType.easeOutSine));
+		yield return null;
+
+	}
+
+
+
+
+
+	/// <summary>
+	/// Raises the GUI event.
+	/// </summary>
+	public void OnGUI(){
+
+		GUI.depth = -1000;
+
+		drawWindow (0);
+
+	}
+
+
+	/// <summary>
+	/// Draws the window.
+	/// </summary>
+	/// <param name="id">Identifier.</param>
+	protected void drawWindow(int id){
+
+
+		int width = background.width;
+		int height = background.height;
+
+		// The close button sits 70 px left of the panel's right edge and 25 px below its top.
+		float cX =  ( Screen.width - width ) * .5f+width-70f;
+		float cY =  ( Screen.height - height ) * .5f+25f;
+
+
+		// Nothing is drawn until at least one of the tweens has moved off 0.
+		if(alpha == 0f && bgAlpha == 0f){ return; }
+
+		// Scale runs from 0.9 to 1.0 as alpha rises. For example, alpha 0.5 gives 0.95.
+		float _s = alpha * .1f + .9f;
+
+		// Draw Surrounding BG
+		GUI.color = new Color(1, 1, 1, bgAlpha);
+		GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), FullScreenBG);
+		GUIUtility.ScaleAroundPivot( new Vector2(_s,_s), new Vector2(Screen.width*.5f,Screen.height*.5f) );
+	
+		GUI.depth = -1001;
+		GUI.color = new Color(1, 1, 1, alpha);
+		GUI.BeginGroup(new Rect( ( Screen.width - width ) * .5f,( Screen.height - height ) * .5f,width,height));
+		GUI.DrawTexture(new Rect(0, 0, width,height),background);
+
+		// The message area starts 30 px in and 130 px down and is 200 px tall. Its style is the
+		// one BMAssets builds.
+		GUI.Label (new Rect (30, 130, width - 30, 200), message, style);
+		GUI.EndGroup();
+
+		if(GUI.Button(new Rect(cX, cY, closeButton.width, closeButton.height), closeButton,"label")){
+			Hide();
+		}
+
+
+
+
+	}
+
+
+
+	/*
+	 * TWEEN LISTENERS 
+	 */ 
+
+	/// <summary>
+	/// Raises the update BG event.
+	/// </summary>
+	/// <param name="amt">Amt.</param>
+	protected void OnUpdateBG(float amt){
+		bgAlpha = amt;
+	}
+
+	/// <summary>
+	/// Raises the update alpha event.
+	/// </summary>
+	/// <param name="amt">Amt.</param>
+	protected void OnUpdateAlpha(float amt){
+		alpha = amt;
+	}
+	
+
+
+}

@@ -1,0 +1,152 @@
+using ObtaNo.Devices;
+using System;
+using System.Collections.Generic;
+
+namespace ObtaNo.IO
+{
+    /// <summary>
+    /// Maps serialisable types to their numeric identifiers and
+    /// primitive type names to their encoding characters.
+    /// </summary>
+    public static class BMRegistry
+    {
+        private static Dictionary<Type, short> typeToId;
+        private static Dictionary<short, Type> idToType;
+        private static Dictionary<string, string> typeToEncoding;
+        private static Dictionary<string, string> encodingToType;
+
+        /// <summary>
+        /// Counter for the RegisterType overload without an explicit ID. It starts at 0, which
+        /// clashes with the fixed IDs, and Add throws on a duplicate ID.
+        /// </summary>
+        private static short counter = 0;
+
+        private static bool initialised = false;
+        static BMRegistry()
+        {
+            typeToId = new Dictionary<Type, short>();
+            idToType = new Dictionary<short, Type>();
+            typeToEncoding = new Dictionary<string, string>();
+            encodingToType = new Dictionary<string, string>();
+
+            //Make sure we only initialise this class once
+            if (!initialised)
+            {
+                initialised = true;
+
+                //Register the base types. Because of the way BM works, these types
+                //will always keep the same IDs
+                RegisterTypes();
+                RegisterEncodings();
+                RegisterClassMappings();
+
+            }
+        }
+
+        #region type registration
+
+        private static void RegisterTypes()
+        {
+
+            // These IDs are the wire format and must match what the phones use. Changing or
+            // reusing one breaks decoding.
+            RegisterType(new Packet().GetType(), 0);
+            RegisterType(new BMAddress().GetType(), 1);
+            RegisterType(new BMAddressList().GetType(), 2);
+            RegisterType(new BMParameter().GetType(), 3);
+            RegisterType(new BMInvoke().GetType(), 4);
+            RegisterType(new AccelerationState().GetType(), 5);
+            RegisterType(new TouchSet().GetType(), 6);
+            RegisterType(new iPhone().GetType(), 7);
+            // Building a UnityDevice here runs its Init, including channel creation, while this
+            // static constructor is still running.
+            RegisterType(new UnityDevice("", "").GetType(), 8);
+            RegisterType(new AckPacket().GetType(), 9);
+            RegisterType(new Android().GetType(), 10);
+            RegisterType(new PingMessage().GetType(), 11);
+            RegisterType(new StringLiteral().GetType(), 12);
+            RegisterType(new BMShake().GetType(), 13);
+            RegisterType(new BMByteChunk().GetType(), 14);
+            RegisterType(new PalmDevice().GetType(), 16);
+            RegisterType(new BMRegistryInfo().GetType(), 19);
+            RegisterType(new GyroState().GetType(), 22); 
+            RegisterType(new OrientationState().GetType(), 23); 
+        }
+
+        #endregion
+        #region encoding map
+
+        private static void RegisterEncodings()
+        {
+            RegisterEncoding("Int32", "i");
+            RegisterEncoding("UInt32", "I");
+            RegisterEncoding("Int16", "s");
+            RegisterEncoding("Single", "f");
+            RegisterEncoding("Double", "d");
+            RegisterEncoding("String", "*");
+            RegisterEncoding("Boolean", "B");
+        }
+       
+        private static void RegisterEncoding(string t, string e)
+        {
+            // Add throws on a duplicate type name or encoding, so each one must appear only once.
+            typeToEncoding.Add(t, e);
+            encodingToType.Add(e, t);
+        }
+      
+        public static string GetEncodingForType(string t)
+        {
+            string encoding;
+            if (typeToEncoding.TryGetValue(t, out encoding))
+            {
+                return encoding;
+            }
+            // Any type name not in the table gets the "@" encoding.
+            return "@"; //unknown type
+        }
+
+        #endregion
+
+        #region class mappings
+        private static void RegisterClassMappings()
+        { }
+        #endregion
+
+        public static short RegisterType(Type t)
+        {
+            short id = counter++;
+            typeToId.Add(t, id);
+            idToType.Add(id, t);
+            return id;
+        }
+
+        public static short RegisterType(Type t, short id)
+        {
+            typeToId.Add(t, id);
+            idToType.Add(id, t);
+            return id;
+        }
+
+        public static Type GetType(short id)
+        {
+            Type t;
+            if (idToType.TryGetValue(id, out t))
+            {
+                return t;
+            }
+            // An unknown ID returns null and an unknown type returns -1. Callers have to check for
+            // both.
+            return null;
+        }
+
+        public static short GetId(Type t)
+        {
+            short id;
+            if (typeToId.TryGetValue(t, out id))
+            {
+                return id;
+            }
+            return -1;
+        }
+    }
+}
