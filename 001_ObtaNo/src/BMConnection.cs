@@ -57,6 +57,7 @@ public class BMConnection : MonoBehaviour
 	/// </summary>
 	public String ApplicationName = "ObtaNo App";
 	public int DevicesAllowed = 1;
+	public String RegistryHost = "registry.example";
 	public LogLevel LoggingLevel = LogLevel.DEBUG;
 	protected bool AutoDisplayOnAvailable = true;
 	
@@ -273,7 +274,7 @@ public class BMConnection : MonoBehaviour
 			unityDevice.MessageHandler.Client = this;
 
             // Uses the first address the DNS lookup returns. The registry listens on port 8088.
-            System.Net.IPHostEntry hostEntry = System.Net.Dns.GetHostEntry( "registry.example" );
+            System.Net.IPHostEntry hostEntry = System.Net.Dns.GetHostEntry( RegistryHost );
             System.Net.IPAddress[] addresses = hostEntry.AddressList;
 
             SocketDiscoveryService.RegistryServiceAddress = new BMAddress( addresses[0].ToString(), 8088, 8088 );
@@ -710,7 +711,7 @@ public class BMConnection : MonoBehaviour
 		ControllerDevices.Clear();
 		connection.Dispose();
 		connection = null;
-		Invoke("startupConnection",5);
+		Invoke("Setup",5);
 	}
 	
 	public void DisconnectDevice( BMDevice device )
@@ -768,6 +769,12 @@ public class BMConnection : MonoBehaviour
 			logger.Error( "Failed to get policy file from {0}:{1}", address, port );
 			BMNotification.Show( "Failed to connect to " + address, BMNotificationType.ERROR );
 		}
+	}
+	
+	protected void Update()
+	{
+		// Runs what the network threads posted: connects, disconnects, notifications, messages.
+		BMMessengerService.Instance.ProcessMessages();
 	}
 	
 	protected void OnApplicationQuit()

@@ -15,9 +15,9 @@ public class TrialModeTest : MonoBehaviour {
     
     private void OnGUI() {
         var devices = BMConnection.ControllerDevices;
-        GUILayout.Label("At least one connected device is in Trial Mode: " + devices.Any(d => d.TrialMode == TrialMode.TRIAL));
-        GUILayout.Label("At least one connected device is connected normally: " + devices.Any(d => d.TrialMode == TrialMode.NORMAL));
-        GUILayout.Label("All connected devices are not in Trial Mode: " + devices.All(d => d.TrialMode != TrialMode.TRIAL));
+        GUILayout.Label("At least one connected device is in Trial Mode: " + devices.Any(d => d.TrialMode == TrialMode.InTrial));
+        GUILayout.Label("At least one connected device is connected normally: " + devices.Any(d => d.TrialMode == TrialMode.Normal));
+        GUILayout.Label("All connected devices are not in Trial Mode: " + devices.All(d => d.TrialMode != TrialMode.InTrial));
         GUILayout.Space(20);
         GUILayout.Label("Per-Device Status:");
         foreach (var device in devices) {

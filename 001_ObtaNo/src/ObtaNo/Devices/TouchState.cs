@@ -4,7 +4,7 @@ using ObtaNo.Util;
 namespace ObtaNo.Devices
 {
     /// <summary>
-    /// Touch record sent over the wire: doubles x and y, then shorts for screen width and height,
+    /// Touch record sent over the wire: floats x and y, then shorts for screen width and height,
     /// then ints for phase and touch ID.
     /// </summary>
     public class TouchState : BMExternalisable
@@ -30,10 +30,9 @@ namespace ObtaNo.Devices
 
         public void WriteExternal(BMStream stream)
         {
-            // The position is written as two doubles but ReadExternal reads two floats, so both
-            // ends of the stream must agree on the width.
-            stream.WriteDouble(M_position.x);
-            stream.WriteDouble(M_position.y);
+            // The position is written as two floats, as ReadExternal reads it.
+            stream.WriteFloat(M_position.x);
+            stream.WriteFloat(M_position.y);
             stream.WriteShort(this.screenWidth);
             stream.WriteShort(this.screenHeight);
             stream.WriteInt((int)M_phase);

@@ -32,6 +32,7 @@ namespace ObtaNo.Discovery
             this.serverDevice = new ServerDevice("server" + (r.NextDouble() * 20000000));
             this.serverDevice.CreateChannels(RegistryServiceAddress);
             this.serverDevice.MessageHandler.Client = this;
+            ((AbstractDevice)device).VisibilityChanged += SetHostVisible;
         }
 
 		public override void StartDiscovery()

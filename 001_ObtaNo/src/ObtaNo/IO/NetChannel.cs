@@ -20,6 +20,8 @@ namespace ObtaNo.IO
 		DISCONNECTED,
 		CONNECTING,
 		RECONNECTING,
+		AVAILABLE,
+		DISCONNECTING,
 	};
 
 	/// <summary>

@@ -1,5 +1,6 @@
 using System;
 using ObtaNo.Util;
+using ObtaNo.Devices;
 
 namespace ObtaNo.IO
 {
@@ -58,7 +59,7 @@ namespace ObtaNo.IO
 		public void ReadExternal(BMStream input) {
 			channel      = input.ReadInt();
 			sequence     = input.ReadInt();
-			timestamp    = input.ReadLong();
+			timestamp    = input.ReadDouble();
 			rtt          = input.ReadDouble();
 			// Enums travel as their int values, so reordering PacketType or DeviceType members
 			// changes what peers decode.

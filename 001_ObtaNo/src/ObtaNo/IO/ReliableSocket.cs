@@ -28,9 +28,6 @@ namespace ObtaNo.IO
 		protected override void Init()
 		{	
 			socket.SetSocketOption(SocketOptionLevel.Socket,
-				SocketOptionName.DontLinger, 1);
-
-			socket.SetSocketOption(SocketOptionLevel.Socket,
 				SocketOptionName.Debug, 1);
 			
 			socket.SetSocketOption(
@@ -113,7 +110,9 @@ namespace ObtaNo.IO
 			}
 			catch (SocketException se)
 			{
-				socket.Disconnect(true);
+				// A socket is no use after a failed connect here, so the retry gets a new one.
+				socket.Close();
+				socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 				log.Error("Problem connecting socket (" + se.ErrorCode + ") - " + se.Message);
 				BMMessengerService.Post(() => PostEvent(OnConnectFailed));
 			}
@@ -225,6 +224,10 @@ namespace ObtaNo.IO
 			catch (SocketException se)
 			{
 				log.Debug("Problem reading from NetworkStream (" + se.ErrorCode + ") - " + se.Message);
+			}
+			catch (IOException ioe)
+			{
+				log.Debug("NetworkStream closed - " + ioe.Message);
 			}
 			finally
 			{

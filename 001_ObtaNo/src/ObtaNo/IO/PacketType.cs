@@ -1,0 +1,11 @@
+namespace ObtaNo.IO
+{
+	/// <summary>
+	/// Travels as its int value.
+	/// </summary>
+	public enum PacketType
+	{
+		DATA,
+		ACK
+	}
+}
