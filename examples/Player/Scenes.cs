@@ -25,7 +25,16 @@ namespace Player
 			switch (name)
 			{
 				case "sdk": Sdk(); break;
-				// the other scenes are added here
+				case "menu": Menu(); break;
+				case "paint": Paint(); break;
+				case "spheres": Spheres(); break;
+				case "cards": Cards(); break;
+				case "controls": Controls(); break;
+				case "trial": Trial(); break;
+				case "gyro": Gyro(); break;
+				case "orientation": Orientation(); break;
+				case "easymove": EasyMove(); break;
+				case "tea": Tea(); break;
 				default: throw new ArgumentException("Unknown scene " + name + "; one of: " + string.Join(", ", Names));
 			}
 		}
