@@ -11,6 +11,7 @@ using System.Xml.Linq;
 using ObtaNo;
 using ObtaNo.Devices;
 using ObtaNo.IO;
+using StandIn;
 
 namespace Phone
 {
@@ -47,7 +48,7 @@ namespace Phone
 		private int invokeId;
 		private readonly Dictionary<int, int> udpSequences = new Dictionary<int, int>();
 		private readonly Dictionary<string, string> handlers = new Dictionary<string, string>();
-		private readonly List<string> lines = new List<string>();
+		private readonly EventLog log = new EventLog();
 		private volatile bool disposed;
 
 		/// <summary>
@@ -83,6 +84,11 @@ namespace Phone
 		/// </summary>
 		public bool Closed { get { return disposed; } }
 
+		public List<string> Lines { get { return log.Lines; } }
+		public int Mark() { return log.Mark(); }
+		public bool WaitFor(string text, int timeoutMs) { return log.WaitFor(text, timeoutMs, 0); }
+		public bool WaitFor(string text, int timeoutMs, int fromIndex) { return log.WaitFor(text, timeoutMs, fromIndex); }
+
 		/// <summary>
 		/// Opens the ports, then asks the registry for the host in the slot.
 		/// </summary>
@@ -91,9 +97,8 @@ namespace Phone
 			listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-			Print("phone " + name + " (" + id + ") tcp " + TcpPort + " udp " + UdpPort);
-			StartThread(AcceptLoop);
-			StartThread(UdpLoop);
+			log.Print("phone " + name + " (" + id + ") tcp " + TcpPort + " udp " + UdpPort);
+			Wire.StartThread(AcceptLoop);
 			try
 			{
 				registry = new TcpClient();
@@ -101,7 +106,7 @@ namespace Phone
 			}
 			catch (SocketException e)
 			{
-				Print("registry unreachable: " + e.Message);
+				log.Print("registry unreachable: " + e.Message);
 				return;
 			}
 			NetworkStream stream = registry.GetStream();
@@ -112,33 +117,33 @@ namespace Phone
 			info.slotID = 0;
 			Write(stream, new Handshake(SettingsManager.DISCOVERY_VERSION).WriteHandshake().Buffer);
 			Write(stream, Frame(NewPacket(REGISTRY_CHANNEL, 0, new BMInvoke(0, "registry.connect", info, slot))));
-			Print("registry.connect slot " + slot);
-			StartThread(() => RegistryLoop(stream));
+			log.Print("registry.connect slot " + slot);
+			Wire.StartThread(() => RegistryLoop(stream));
 		}
 
 		private void RegistryLoop(NetworkStream stream)
 		{
 			try
 			{
-				byte[] body = ReadFrame(stream);
+				byte[] body = Wire.ReadFrame(stream);
 				Handshake handshake = new Handshake(SettingsManager.DISCOVERY_VERSION);
 				handshake.ParseHandshake(new BMStream(body));
 				if (!handshake.isValid())
 				{
-					Print("registry handshake refused");
+					log.Print("registry handshake refused");
 					return;
 				}
 				while (true)
 				{
-					Packet packet = (Packet)new BMStream(ReadFrame(stream)).ReadObject();
-					Print("registry " + packet.Message);
+					Packet packet = (Packet)new BMStream(Wire.ReadFrame(stream)).ReadObject();
+					log.Print("registry " + packet.Message);
 				}
 			}
 			catch (Exception e)
 			{
 				if (!disposed)
 				{
-					Print("registry disconnected" + (e is IOException ? "" : ": " + e.Message));
+					log.Print("registry disconnected" + (e is IOException ? "" : ": " + e.Message));
 				}
 			}
 		}
@@ -150,7 +155,7 @@ namespace Phone
 				while (!disposed)
 				{
 					TcpClient client = listener.AcceptTcpClient();
-					StartThread(() => ServeHost(client));
+					Wire.StartThread(() => ServeHost(client));
 				}
 			}
 			catch (Exception) {}
@@ -174,20 +179,20 @@ namespace Phone
 			NetworkStream stream = client.GetStream();
 			try
 			{
-				byte[] body = ReadFrame(stream);
+				byte[] body = Wire.ReadFrame(stream);
 				Handshake handshake = new Handshake(version);
 				handshake.ParseHandshake(new BMStream(body));
 				string hostVersion = new BMStream(body).ReadUTF();
-				Print("host connected, handshake " + hostVersion);
+				log.Print("host connected, handshake " + hostVersion);
 				Write(stream, new Handshake(version).WriteHandshake().Buffer);
 				if (!handshake.isValid())
 				{
 					// The host refuses this phone's version too; what it sends until it closes is ignored.
-					Print("handshake refused: host " + hostVersion + ", phone " + version);
+					log.Print("handshake refused: host " + hostVersion + ", phone " + version);
 				}
 				while (true)
 				{
-					Packet packet = (Packet)new BMStream(ReadFrame(stream)).ReadObject();
+					Packet packet = (Packet)new BMStream(Wire.ReadFrame(stream)).ReadObject();
 					if (handshake.isValid())
 					{
 						HandleHostPacket(packet);
@@ -198,7 +203,7 @@ namespace Phone
 			{
 				if (!(e is IOException) && !(e is ObjectDisposedException) && !disposed)
 				{
-					Print("host error: " + e.Message);
+					log.Print("host error: " + e.Message);
 				}
 			}
 			finally
@@ -216,7 +221,7 @@ namespace Phone
 				client.Close();
 				if (current && !disposed)
 				{
-					Print("host disconnected");
+					log.Print("host disconnected");
 				}
 			}
 		}
@@ -233,13 +238,13 @@ namespace Phone
 					hostUdp = ack.address.UnreliableEndPoint;
 				}
 				string hostName = ack.device != null ? ack.device.GetDeviceName() : packet.DeviceName;
-				Print("ACK from " + hostName + " udp " + ack.address.UnreliableEndPoint);
+				log.Print("ACK from " + hostName + " udp " + ack.address.UnreliableEndPoint);
 				Call("setCapabilities", capabilities);
 				Call("RequestXML", width, height, id);
 			}
 			else if (invoke != null)
 			{
-				Print("invoke " + invoke);
+				log.Print("invoke " + invoke);
 			}
 			else if (chunk != null && packet.Channel == (int)BuiltinChannel.CONTROLS_CHANNEL)
 			{
@@ -260,34 +265,16 @@ namespace Phone
 				{
 					error = e.Message;
 				}
-				Print("xml " + chunk.name + ": " + xml);
+				log.Print("xml " + chunk.name + ": " + xml);
 				if (error != "")
 				{
-					Print("xml error: " + error);
+					log.Print("xml error: " + error);
 				}
 			}
 			else
 			{
-				Print("packet " + packet.PacketType + " on channel " + packet.Channel + ": " + packet.Message);
+				log.Print("packet " + packet.PacketType + " on channel " + packet.Channel + ": " + packet.Message);
 			}
-		}
-
-		/// <summary>
-		/// Nothing is sent to the phone by UDP today; whatever comes is printed.
-		/// </summary>
-		private void UdpLoop()
-		{
-			try
-			{
-				while (!disposed)
-				{
-					IPEndPoint from = null;
-					byte[] data = udp.Receive(ref from);
-					Packet packet = (Packet)new BMStream(data).ReadObject();
-					Print("udp on channel " + packet.Channel + ": " + packet.Message);
-				}
-			}
-			catch (Exception) {}
 		}
 
 		/// <summary>
@@ -318,16 +305,16 @@ namespace Phone
 				case "pause": Call("bmPause"); break;
 				case "parsed": Call("onControlSchemeParsed", id); break;
 				case "quit": Dispose(); break;
-				default: Print("unknown command " + words[0] + " (press, call, nav, key, accel, gyro, orient, touch, trial, pause, parsed, quit)"); break;
+				default: log.Print("unknown command " + words[0] + " (press, call, nav, key, accel, gyro, orient, touch, trial, pause, parsed, quit)"); break;
 				}
 			}
 			catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is OverflowException)
 			{
-				Print("bad command '" + line + "': " + e.Message);
+				log.Print("bad command '" + line + "': " + e.Message);
 			}
 			catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
 			{
-				Print("send failed: " + e.Message);
+				log.Print("send failed: " + e.Message);
 			}
 		}
 
@@ -343,7 +330,7 @@ namespace Phone
 			}
 			if (string.IsNullOrEmpty(handler))
 			{
-				Print(handler == null ? "press: no object " + objectName : "press: " + objectName + " has no handler");
+				log.Print(handler == null ? "press: no object " + objectName : "press: " + objectName + " has no handler");
 				return;
 			}
 			Call(handler, "down");
@@ -360,7 +347,7 @@ namespace Phone
 			{
 				if (host == null || hostUdp == null)
 				{
-					Print("not connected");
+					log.Print("not connected");
 					return;
 				}
 				invoke = new BMInvoke(++invokeId, method, args);
@@ -370,11 +357,11 @@ namespace Phone
 				}
 				catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
 				{
-					Print("send failed: " + e.Message);
+					log.Print("send failed: " + e.Message);
 					return;
 				}
 			}
-			Print("sent " + invoke);
+			log.Print("sent " + invoke);
 		}
 
 		/// <summary>
@@ -389,7 +376,7 @@ namespace Phone
 				to = hostUdp;
 				if (to == null)
 				{
-					Print("not connected");
+					log.Print("not connected");
 					return;
 				}
 				int last;
@@ -403,7 +390,7 @@ namespace Phone
 			BMStream output = new BMStream();
 			output.WriteObject(NewPacket(channel, sequence, message));
 			udp.Send(output.Buffer, output.WrittenSegment.Count, to);
-			Print("sent " + message.GetType().Name + " on channel " + channel + " seq " + sequence);
+			log.Print("sent " + message.GetType().Name + " on channel " + channel + " seq " + sequence);
 		}
 
 		private Packet NewPacket(int channel, int sequence, BMExternalisable message)
@@ -455,22 +442,11 @@ namespace Phone
 				string word = words[i + 2];
 				int n;
 				float f;
-				if (int.TryParse(word, NumberStyles.Integer, CultureInfo.InvariantCulture, out n))
-				{
-					args[i] = n;
-				}
-				else if (word.Contains(".") && float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out f))
-				{
-					args[i] = f;
-				}
-				else if (word == "true" || word == "false")
-				{
-					args[i] = word == "true";
-				}
-				else
-				{
-					args[i] = word;
-				}
+				bool isFloat = word.Contains(".") && float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out f);
+				args[i] = int.TryParse(word, NumberStyles.Integer, CultureInfo.InvariantCulture, out n) ? n
+					: isFloat ? F(word)
+					: word == "true" || word == "false" ? word == "true"
+					: (object)word;
 			}
 			return args;
 		}
@@ -495,118 +471,18 @@ namespace Phone
 			}
 		}
 
-		/// <summary>
-		/// One message: an int byte count, then the body.
-		/// </summary>
-		private static byte[] ReadFrame(NetworkStream stream)
-		{
-			byte[] head = new byte[4];
-			stream.ReadExactly(head, 0, 4);
-			int length = new BMStream(head).ReadInt();
-			if (length < 0)
-			{
-				throw new IOException("Invalid message length " + length);
-			}
-			byte[] body = new byte[length];
-			stream.ReadExactly(body, 0, length);
-			return body;
-		}
-
-		private static void StartThread(ThreadStart run)
-		{
-			Thread thread = new Thread(run);
-			thread.IsBackground = true;
-			thread.Start();
-		}
-
-		private void Print(string line)
-		{
-			line = line.Replace("\r", "\\r").Replace("\n", "\\n");
-			lock (lines)
-			{
-				lines.Add(line);
-				Monitor.PulseAll(lines);
-			}
-			Console.WriteLine(line);
-		}
-
-		/// <summary>
-		/// Every line printed so far.
-		/// </summary>
-		public List<string> Lines
-		{
-			get { lock (lines) { return new List<string>(lines); } }
-		}
-
-		/// <summary>
-		/// The index the next printed line gets, for WaitFor(text, timeoutMs, fromIndex).
-		/// </summary>
-		public int Mark()
-		{
-			lock (lines) { return lines.Count; }
-		}
-
-		public bool WaitFor(string text, int timeoutMs)
-		{
-			return WaitFor(text, timeoutMs, 0);
-		}
-
-		/// <summary>
-		/// True once a line from fromIndex on contains text; false after timeoutMs.
-		/// </summary>
-		public bool WaitFor(string text, int timeoutMs, int fromIndex)
-		{
-			DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-			lock (lines)
-			{
-				int i = fromIndex;
-				while (true)
-				{
-					for (; i < lines.Count; i++)
-					{
-						if (lines[i].Contains(text))
-						{
-							return true;
-						}
-					}
-					int left = (int)(end - DateTime.UtcNow).TotalMilliseconds;
-					if (left <= 0)
-					{
-						return false;
-					}
-					Monitor.Wait(lines, left);
-				}
-			}
-		}
-
 		public void Dispose()
 		{
-			if (disposed)
-			{
-				return;
-			}
 			disposed = true;
 			lock (sync)
 			{
-				if (host != null)
-				{
-					host.Close();
-				}
+				host?.Close();
 				host = null;
 				hostUdp = null;
 			}
-			if (registry != null)
-			{
-				registry.Close();
-			}
-			if (listener != null)
-			{
-				listener.Stop();
-			}
-			if (udp != null)
-			{
-				udp.Close();
-			}
+			registry?.Close();
+			listener?.Stop();
+			udp?.Close();
 		}
 	}
 }
