@@ -423,8 +423,8 @@ public class BMConnection : MonoBehaviour
 		
 		logger.Error( "FATAL ERROR: {0} -- {1}", exception.type, exception.message );
 		
-		// Socket errors are ignored while a controller is still connected. Only error 10048,
-		// address already in use, is treated as fatal.
+		// Socket errors are ignored while a controller is still connected. Only address already in
+		// use (10048 on Windows) is treated as fatal.
 		if( exception.type == ObtaNoException.SOCKET_ERROR )
 		{
 			ObtaNoSocketException be = exception as ObtaNoSocketException;
@@ -436,7 +436,7 @@ public class BMConnection : MonoBehaviour
 			}
 			// Only the first fatal message is kept, so the root cause isn't overwritten by
 			// follow-up errors.
-			if( se.ErrorCode == 10048 )
+			if( se.SocketErrorCode == System.Net.Sockets.SocketError.AddressAlreadyInUse )
 			{
 				ReleaseControllingDevices();
 				if( !hasFatalError )

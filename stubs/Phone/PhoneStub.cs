@@ -99,24 +99,25 @@ namespace Phone
 			udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
 			log.Print("phone " + name + " (" + id + ") tcp " + TcpPort + " udp " + UdpPort);
 			Wire.StartThread(AcceptLoop);
-			try
-			{
-				registry = new TcpClient();
-				registry.Connect(registryHost, registryPort);
-			}
-			catch (SocketException e)
-			{
-				log.Print("registry unreachable: " + e.Message);
-				return;
-			}
-			NetworkStream stream = registry.GetStream();
 			BMRegistryInfo info = new BMRegistryInfo();
 			info.device = new iPhone(name, id);
 			info.address = new BMAddress(IPAddress.Loopback, UdpPort, TcpPort);
 			info.appID = "";
 			info.slotID = 0;
-			Write(stream, new Handshake(SettingsManager.DISCOVERY_VERSION).WriteHandshake().Buffer);
-			Write(stream, Frame(NewPacket(REGISTRY_CHANNEL, 0, new BMInvoke(0, "registry.connect", info, slot))));
+			NetworkStream stream;
+			try
+			{
+				registry = new TcpClient();
+				registry.Connect(registryHost, registryPort);
+				stream = registry.GetStream();
+				Write(stream, new Handshake(SettingsManager.DISCOVERY_VERSION).WriteHandshake().Buffer);
+				Write(stream, Frame(NewPacket(REGISTRY_CHANNEL, 0, new BMInvoke(0, "registry.connect", info, slot))));
+			}
+			catch (Exception e) when (e is SocketException || e is IOException)
+			{
+				log.Print("registry unreachable: " + e.Message);
+				return;
+			}
 			log.Print("registry.connect slot " + slot);
 			Wire.StartThread(() => RegistryLoop(stream));
 		}

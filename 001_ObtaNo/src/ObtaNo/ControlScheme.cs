@@ -69,7 +69,7 @@ namespace ObtaNo
 
 		/// <summary>
 		/// The whole layout, or with onlyChanged the objects changed since the last XML; those
-		/// written count as sent. Empty when no object is written.
+		/// written count as sent. An update with no object is empty.
 		/// </summary>
 		public ArraySegment<byte> GetXml(bool onlyChanged)
 		{
@@ -85,7 +85,7 @@ namespace ObtaNo
 					sent[o.name] = text;
 				}
 			}
-			if (!root.HasElements)
+			if (onlyChanged && !root.HasElements)
 			{
 				return new ArraySegment<byte>(new byte[0]);
 			}

@@ -143,20 +143,16 @@ namespace ObtaNo.IO
 		}
 
 		/// <summary>
-		/// Once the phone's reliable socket is up, the phone is told where to send its UDP input.
+		/// Once the phone's reliable socket is up and the game knows the device, the phone is told
+		/// where to send its UDP input.
 		/// </summary>
 		private void OnConnected(BMDevice device)
 		{
-			ConnectionState fromState = device.GetConnectionState();
-			device.UpdateConnectionState(ConnectionState.CONNECTED);
+			ChangeState(device, ConnectionState.CONNECTED);
 			BMAddress hostAddress = new BMAddress(LocalAddressFor(device.GetAddress().address), sharedSocket.LocalPort, 0);
 			Packet ack = Packet.CreatePacket(PacketType.ACK, new AckPacket(localDevice, hostAddress));
 			ack.Reliability = ConnectionReliability.RELIABLE_ORDERED;
 			Send(ack, device);
-			if (DeviceStateChange != null)
-			{
-				DeviceStateChange(this, device, fromState, ConnectionState.CONNECTED);
-			}
 		}
 
 		private void OnConnectFailed(BMDevice device, DeviceSocket socket)
