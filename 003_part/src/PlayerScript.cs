@@ -54,6 +54,10 @@ public class PlayerScript : MonoBehaviour {
 	
 	}
 	
+	void OnGUI () {
+		RenderNameTag();
+	}
+	
 	public void Respawn()
 	{
 	}

@@ -30,10 +30,10 @@ namespace Player
 				Control("thumb", "onThumb", 370, 220, 110, 60, Blank("thumb"), "Thumb"));
 
 			// The game manager: rules, events, recipe, timer; the sounds the other scripts ask for.
-			GameObject manager = Thing("_GameManager", Vector3.zero, null);
+			GameObject manager = TeaPlace("_GameManager", Vector3.zero, null);
 			AudioSource effects = manager.AddComponent<AudioSource>();
-			AudioSource music = Thing("Music", Vector3.zero, manager.transform).AddComponent<AudioSource>();
-			music.clip = Clip("Music");
+			AudioSource music = TeaPlace("Music", Vector3.zero, manager.transform).AddComponent<AudioSource>();
+			music.clip = TeaClip("Music");
 			music.Play();
 			EngineDriver.AddComponent<GameManagerScript>(manager, g => {
 				g.mLogoTex = Blank("Logo", 1920, 1080);
@@ -42,20 +42,20 @@ namespace Player
 			EngineDriver.AddComponent<AudioManager>(manager, a => {
 				a.mAudioSource = effects;
 				a.MusicSource = music;
-				a.SmashClip = Clip("Smash");
-				a.MetalBoxClip = Clip("MetalBox");
-				a.SuccessClip = Clip("Success");
-				a.MotorClip = new AudioClip[] { Clip("Motor1"), Clip("Motor2") };
-				a.ServoClip = new AudioClip[] { Clip("Servo1"), Clip("Servo2") };
-				a.PlopClip = new AudioClip[] { Clip("Plop1"), Clip("Plop2") };
-				a.GlassClip = new AudioClip[] { Clip("Glass1"), Clip("Glass2") };
+				a.SmashClip = TeaClip("Smash");
+				a.MetalBoxClip = TeaClip("MetalBox");
+				a.SuccessClip = TeaClip("Success");
+				a.MotorClip = new AudioClip[] { TeaClip("Motor1"), TeaClip("Motor2") };
+				a.ServoClip = new AudioClip[] { TeaClip("Servo1"), TeaClip("Servo2") };
+				a.PlopClip = new AudioClip[] { TeaClip("Plop1"), TeaClip("Plop2") };
+				a.GlassClip = new AudioClip[] { TeaClip("Glass1"), TeaClip("Glass2") };
 			});
 
 			// The arm. The fore arm is the one player: the keyboard and mouse drive it, and a phone
 			// that connects is handed it by GameManagerScript.SpawnPlayer (GameObject.Find("ForeArm")).
-			GameObject target = Thing("ArmTarget", new Vector3(0, 4, -3), null);
+			GameObject target = TeaPlace("ArmTarget", new Vector3(0, 4, -3), null);
 			target.AddComponent<ParticleSystem>();
-			GameObject foreArm = Body("ForeArm", new Vector3(0, 4, -3), null);
+			GameObject foreArm = TeaBody("ForeArm", new Vector3(0, 4, -3), null);
 			ConfigurableJoint shoulder = foreArm.AddComponent<ConfigurableJoint>();
 			PlayerScript player = EngineDriver.AddComponent<PlayerScript>(foreArm, p => {
 				p.mOwner = foreArm;
@@ -67,10 +67,10 @@ namespace Player
 				a.CJoint = shoulder;
 			});
 			foreArm.AddComponent<MetalBoxPhysicsAudioScript>();
-			GameObject wrist = Body("Wrist", new Vector3(0, 0, 1.5f), foreArm.transform);
+			GameObject wrist = TeaBody("Wrist", new Vector3(0, 0, 1.5f), foreArm.transform);
 			wrist.AddComponent<HingeJoint>().connectedBody = foreArm.rigidbody;
 			EngineDriver.AddComponent<WristScript>(wrist, w => w.Wrist = wrist);
-			GameObject hand = Body("Hand", new Vector3(0, 0, 0.5f), wrist.transform);
+			GameObject hand = TeaBody("Hand", new Vector3(0, 0, 0.5f), wrist.transform);
 			hand.AddComponent<HingeJoint>().connectedBody = wrist.rigidbody;
 			EngineDriver.AddComponent<HandScript>(hand, h => {
 				h.Hand = hand;
@@ -82,9 +82,9 @@ namespace Player
 			{
 				bool thumb = i == 3;
 				Vector3 root = thumb ? new Vector3(-0.4f, 0, 0.2f) : new Vector3(-0.2f + 0.2f * i, 0, 0.5f);
-				GameObject proximal = Segment(fingers[i] + "Proximal", root, hand);
-				GameObject intermediate = Segment(fingers[i] + "Intermediate", new Vector3(0, 0, 0.25f), proximal);
-				GameObject distal = Segment(fingers[i] + "Distal", new Vector3(0, 0, 0.2f), intermediate);
+				GameObject proximal = TeaSegment(fingers[i] + "Proximal", root, hand);
+				GameObject intermediate = TeaSegment(fingers[i] + "Intermediate", new Vector3(0, 0, 0.25f), proximal);
+				GameObject distal = TeaSegment(fingers[i] + "Distal", new Vector3(0, 0, 0.2f), intermediate);
 				distal.AddComponent<StickyFingerScript>();
 				EngineDriver.AddComponent<FingerScript>(proximal, f => {
 					f.Owner = player;
@@ -97,7 +97,7 @@ namespace Player
 			}
 
 			// The camera follows the hand.
-			GameObject eye = Thing("Main Camera", new Vector3(5, 7, -5), null);
+			GameObject eye = TeaPlace("Main Camera", new Vector3(5, 7, -5), null);
 			eye.tag = "MainCamera";
 			eye.AddComponent<Camera>();
 			EngineDriver.AddComponent<CameraScript>(eye, c => {
@@ -106,80 +106,80 @@ namespace Player
 			});
 
 			// The cup, its water (what goes in the cup is counted there) and its steam.
-			GameObject cup = Body("Cup", new Vector3(0, 1, 2), null);
+			GameObject cup = TeaBody("Cup", new Vector3(0, 1, 2), null);
 			cup.tag = "Cup";
 			cup.AddComponent<CupScript>();
 			AudioSource cupAudio = cup.AddComponent<AudioSource>();
 			EngineDriver.AddComponent<CupPhysicsAudioScript>(cup, c => {
 				c.AudioSrc = cupAudio;
-				c.CupSmallImpact = Clip("CupSmallImpact");
+				c.CupSmallImpact = TeaClip("CupSmallImpact");
 			});
-			GameObject water = Thing("CupWater", new Vector3(0, 0.2f, 0), cup.transform);
+			GameObject water = TeaPlace("CupWater", new Vector3(0, 0.2f, 0), cup.transform);
 			water.AddComponent<Collider>().isTrigger = true;
-			GameObject steam = Thing("Steam", Vector3.zero, water.transform);
+			GameObject steam = TeaPlace("Steam", Vector3.zero, water.transform);
 			steam.AddComponent<ParticleSystem>();
 			steam.AddComponent<DisableAtLowDetail>();
 			EngineDriver.AddComponent<WaterAddScript>(water, w => w.SteamSystem = steam.GetComponent<ParticleSystem>());
 
 			// Serving a right cup on the tray wins; a cup on the floor smashes.
-			GameObject tray = Thing("Tray", new Vector3(3, 1, 0), null);
+			GameObject tray = TeaPlace("Tray", new Vector3(3, 1, 0), null);
 			tray.AddComponent<Collider>();
 			tray.AddComponent<TeaTrayScript>();
 			tray.AddComponent<MetalBoxPhysicsAudioScript>();
-			GameObject floor = Thing("Floor", Vector3.zero, null);
+			GameObject floor = TeaPlace("Floor", Vector3.zero, null);
 			floor.AddComponent<Collider>();
 			floor.AddComponent<FloorScript>();
 
 			// The kettle: a hit on its button spawns hot water at the spout and flashes the light.
-			GameObject molecule = Body("WaterMolecule", Vector3.zero, null);
+			GameObject molecule = TeaBody("WaterMolecule", Vector3.zero, null);
 			molecule.tag = "WaterMolecule";
 			molecule.AddComponent<MoleculeScript>();
 			molecule.SetActive(false);   // the prefab HotWaterScript instantiates
-			GameObject kettle = Body("Kettle", new Vector3(-3, 1, 0), null);
+			GameObject kettle = TeaBody("Kettle", new Vector3(-3, 1, 0), null);
 			kettle.AddComponent<MetalBoxPhysicsAudioScript>();
-			GameObject spout = Thing("KettleSpout", new Vector3(0.6f, 1, 0), kettle.transform);
-			GameObject lamp = Thing("KettleLight", new Vector3(0, 1.2f, 0), kettle.transform);
+			GameObject spout = TeaPlace("KettleSpout", new Vector3(0.6f, 1, 0), kettle.transform);
+			GameObject lamp = TeaPlace("KettleLight", new Vector3(0, 1.2f, 0), kettle.transform);
 			lamp.AddComponent<Light>().color = Color.red;
 			lamp.AddComponent<DisableAtLowDetail>();
-			GameObject button = Thing("KettleButton", new Vector3(0, 1.1f, 0), kettle.transform);
+			GameObject button = TeaPlace("KettleButton", new Vector3(0, 1.1f, 0), kettle.transform);
 			button.AddComponent<Collider>().isTrigger = true;
 			AudioSource buttonAudio = button.AddComponent<AudioSource>();
 			EngineDriver.AddComponent<HotWaterScript>(button, h => {
 				h.AudioSrc = buttonAudio;
-				h.ButtonSound = Clip("KettleButton");
-				h.SteamSound = Clip("KettleSteam");
+				h.ButtonSound = TeaClip("KettleButton");
+				h.SteamSound = TeaClip("KettleSteam");
 				h.EmitLight = lamp.GetComponent<Light>();
 				h.WaterObject = molecule;
 				h.EmitPoint = spout;
 			});
 
 			// What goes in the cup, with the tags WaterAddScript and StickyFingerScript compare.
-			Body("TeaBag", new Vector3(1, 1, 1), null).tag = "TeaBag";
-			GameObject bowl = Body("SugarBowl", new Vector3(-1, 1, 1), null);
+			TeaBody("TeaBag", new Vector3(1, 1, 1), null).tag = "TeaBag";
+			GameObject bowl = TeaBody("SugarBowl", new Vector3(-1, 1, 1), null);
 			bowl.AddComponent<GlassPhysicsAudioScript>();
 			for (int i = 1; i <= 3; i++)
-				Body("SugarCube" + i, new Vector3(-1, 1.2f, 0.8f + 0.2f * i), null).tag = "SugarCube";
-			GameObject jug = Body("MilkJug", new Vector3(1.5f, 1, 2), null);
+				TeaBody("SugarCube" + i, new Vector3(-1, 1.2f, 0.8f + 0.2f * i), null).tag = "SugarCube";
+			GameObject jug = TeaBody("MilkJug", new Vector3(1.5f, 1, 2), null);
 			jug.AddComponent<GlassPhysicsAudioScript>();
 			for (int i = 1; i <= 10; i++)
-				Molecule("Milk" + i, "MilkMolecule", jug);
-			GameObject jar = Body("CoffeeJar", new Vector3(-1.5f, 1, 2), null);
+				TeaDrop("Milk" + i, "MilkMolecule", jug);
+			GameObject jar = TeaBody("CoffeeJar", new Vector3(-1.5f, 1, 2), null);
 			jar.AddComponent<GlassPhysicsAudioScript>();
 			for (int i = 1; i <= 3; i++)
-				Molecule("Coffee" + i, "CoffeeMolecule", jar);
+				TeaDrop("Coffee" + i, "CoffeeMolecule", jar);
 
 			// The phone side: connects hand the fore arm to the phone's device.
-			Thing("ObtaNoIntegration", Vector3.zero, null).AddComponent<ObtaNoIntegration>();
+			TeaPlace("ObtaNoIntegration", Vector3.zero, null).AddComponent<ObtaNoIntegration>();
 		}
 
-		static AudioClip Clip(string name)
+		static AudioClip TeaClip(string name)
 		{
 			AudioClip clip = new AudioClip();
 			clip.name = name;
 			return clip;
 		}
 
-		static GameObject Thing(string name, Vector3 position, Transform parent)
+		static GameObject TeaPlace(string name, Vector3 position, Transform parent)
 		{
 			GameObject go = new GameObject(name);
 			if (parent != null)
@@ -189,18 +189,18 @@ namespace Player
 		}
 
 		/// <summary>An object with a rigidbody and a collider.</summary>
-		static GameObject Body(string name, Vector3 position, Transform parent)
+		static GameObject TeaBody(string name, Vector3 position, Transform parent)
 		{
-			GameObject go = Thing(name, position, parent);
+			GameObject go = TeaPlace(name, position, parent);
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<Collider>();
 			return go;
 		}
 
 		/// <summary>A finger segment hinged on the one before it.</summary>
-		static GameObject Segment(string name, Vector3 position, GameObject previous)
+		static GameObject TeaSegment(string name, Vector3 position, GameObject previous)
 		{
-			GameObject go = Body(name, position, previous.transform);
+			GameObject go = TeaBody(name, position, previous.transform);
 			HingeJoint hinge = go.AddComponent<HingeJoint>();
 			hinge.connectedBody = previous.rigidbody;
 			hinge.useSpring = true;
@@ -208,10 +208,10 @@ namespace Player
 		}
 
 		/// <summary>A drop of milk or coffee just above its container.</summary>
-		static void Molecule(string name, string tag, GameObject container)
+		static void TeaDrop(string name, string tag, GameObject container)
 		{
 			Vector3 above = container.transform.position + new Vector3(0, 0.5f, 0);
-			GameObject go = Body(name, above, null);
+			GameObject go = TeaBody(name, above, null);
 			go.tag = tag;
 			go.AddComponent<MoleculeScript>();
 		}
