@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 
@@ -66,7 +67,7 @@ namespace Player
 				EngineDriver.RunFrame();
 				if (frame % ScreenCheckFrames == 1)
 				{
-					List<string> text = EngineDriver.LastFrameText();
+					List<string> text = EngineDriver.LastFrameText().Select(t => t.Length > 80 ? t.Substring(0, 77) + "..." : t).ToList();
 					string screen = "screen: " + (text.Count == 0 ? "(no text)" : string.Join(" | ", text).Replace("\n", "\\n"));
 					if (screen != lastScreen)
 					{

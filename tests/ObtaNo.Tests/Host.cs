@@ -20,6 +20,7 @@ namespace ObtaNo.Tests
 		public RegistryServer Registry;
 		public BMConnection Connection;
 		public bool StoppedWithoutAppId;
+		private List<PhoneStub> phones = new List<PhoneStub>();
 
 		public Host()
 		{
@@ -65,8 +66,9 @@ namespace ObtaNo.Tests
 		public PhoneStub Join(string name, int capabilities = 0)
 		{
 			PhoneStub phone = new PhoneStub(name, null, 480, 320, capabilities);
+			phones.Add(phone);
 			phone.Start();
-			Assert.True(RunUntil(() => phone.Connected && BMConnection.ControllerDevices.Exists(d => d.GetDeviceId() == phone.Id)));
+			Assert.True(RunUntil(() => phone.WaitFor("xml testXML", 0) && BMConnection.ControllerDevices.Exists(d => d.GetDeviceId() == phone.Id)));
 			return phone;
 		}
 
@@ -94,6 +96,9 @@ namespace ObtaNo.Tests
 		/// </summary>
 		public void Load(string scene)
 		{
+			phones.ForEach(phone => phone.Dispose());
+			phones.Clear();
+			RunUntil(() => BMConnection.ControllerDevices.Count == 0, 3000);
 			foreach (string name in new[] { "DeviceStateChange", "BMStatusChange", "ServerError", "TrialModeChange", "CapabilitiesReceived" })
 			{
 				typeof(BMConnection).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Connection, null);
@@ -107,6 +112,7 @@ namespace ObtaNo.Tests
 
 		public void Dispose()
 		{
+			phones.ForEach(phone => phone.Dispose());
 			EngineDriver.Quit();
 			Registry.Dispose();
 		}

@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using ObtaNo.Devices;
+using Phone;
+using UnityEngine;
+using Xunit;
+
+namespace ObtaNo.Tests
+{
+	/// <summary>
+	/// Jobs 10, 11, 12, 15, 16 and 17: the demo games driven by phones.
+	/// </summary>
+	[Collection("host")]
+	public class DemoJobTests
+	{
+		private Host host;
+
+		public DemoJobTests(Host host)
+		{
+			this.host = host;
+		}
+
+		bool Said(PhoneStub phone, string text)
+		{
+			return host.RunUntil(() => phone.WaitFor(text, 0), 4000);
+		}
+
+		/// <summary>
+		/// Sends the commands, then runs frames until the host has read the phone's last reliable message.
+		/// </summary>
+		void Send(PhoneStub phone, params string[] commands)
+		{
+			foreach (string command in commands)
+			{
+				phone.Command(command);
+			}
+			host.Frames(300);
+		}
+
+		[Fact]
+		public void MenuMovesFocusRunsButtonsEditsTheNameAndSlides()
+		{
+			host.Load("menu");
+			PhoneStub phone = host.Join("Tester");
+			Assert.True(Said(phone, "invoke SetControlMode(1, )"));
+			Assert.True(host.RunUntil(() => host.Drawn("Tester")));
+
+			Send(phone, "nav down");
+			Assert.True(host.Drawn("Over About this App"));
+			Send(phone, "nav activate");
+			Assert.True(host.Drawn("This app shows how to make your own menu!"));
+			Send(phone, "nav up", "nav up");
+			Assert.True(host.Drawn("Over Sensitivity"));
+
+			Send(phone, "nav up", "nav activate");
+			Assert.True(Said(phone, "invoke SetControlMode(2, Player Name)"));
+			Send(phone, "key Bob", "key", "key \\n");
+			Assert.True(host.Drawn("Player NameBo"));
+			Assert.True(Said(phone, "invoke SetControlMode(1, )"));
+
+			Send(phone, "nav down", "nav right", "nav right", "nav left");
+			Assert.True(host.Drawn("Slider Value: 0.55"));
+			host.Leave(phone);
+		}
+
+		[Fact]
+		public void PaintDrawsALinePerTouchAndClears()
+		{
+			host.Load("paint");
+			PhoneStub phone = host.Join("Tester");
+			Assert.True(Said(phone, "invoke SetControlMode(3, )"));
+			Assert.True(Said(phone, "invoke setTouchInterval(0.05)"));
+
+			Send(phone, "touch 1 100 100 Began 2 300 200 Began", "touch 1 150 120 Moved 2 320 220 Moved");
+			List<GameObject> lines = new List<GameObject>(GameObject.FindGameObjectsWithTag("LineSegment"));
+			Assert.Equal(2, lines.Count);
+			Assert.All(lines, line => Assert.Equal(2, line.GetComponent<LineRenderer>().vertexCount));
+
+			Send(phone, "press Clear");
+			Assert.Empty(GameObject.FindGameObjectsWithTag("LineSegment"));
+			Send(phone, "touch 3 10 10 Began");
+			Assert.Single(GameObject.FindGameObjectsWithTag("LineSegment"));
+			Send(phone, "call onClearLines down");
+			Assert.Empty(GameObject.FindGameObjectsWithTag("LineSegment"));
+			host.Leave(phone);
+		}
+
+		[Fact]
+		public void TwoPhonesDriveTheirOwnSpheres()
+		{
+			host.Load("spheres");
+			PhoneStub first = host.Join("First");
+			PhoneStub second = host.Join("Second");
+			GameObject firstSphere = GameObject.Find("Player 1");
+			GameObject secondSphere = GameObject.Find("Player 2");
+			Assert.Same(host.DeviceOf(first), firstSphere.GetComponent<SphereControl>().device);
+			Assert.Same(host.DeviceOf(second), secondSphere.GetComponent<SphereControl>().device);
+
+			EngineDriver.Collide(secondSphere, GameObject.Find("Terrain"), 5);
+			Send(second, "press Jump");
+			Assert.Equal(8, secondSphere.GetComponent<Rigidbody>().velocity.y);
+			Assert.Equal(0, firstSphere.GetComponent<Rigidbody>().velocity.y);
+
+			EngineDriver.Collide(firstSphere, GameObject.Find("Terrain"), 5);
+			Send(first, "accel 0 0.5 0", "call onAccel down");
+			Assert.NotEqual(Vector3.zero, firstSphere.GetComponent<Rigidbody>().lastForce);
+			Assert.False(first.WaitFor("invoke vibrate()", 0));
+			EngineDriver.Collide(firstSphere, GameObject.Find("Terrain"), 25);
+			Assert.True(Said(first, "invoke vibrate()"));
+			Assert.False(second.WaitFor("invoke vibrate()", 0));
+
+			int mark = host.Registry.Mark();
+			EngineDriver.PressKey(KeyCode.L);
+			EngineDriver.PressKey(KeyCode.T);
+			EngineDriver.PressKey(KeyCode.V);
+			EngineDriver.RunFrames(3);
+			Assert.True(host.Connection.showLog);
+			Assert.True(Said(first, "invoke setReliabilityForTouch(1, 1)"));
+			Assert.True(host.RunUntil(() => host.Registry.WaitFor("registry.setVisible", 0, mark) && host.Registry.IsVisible(host.Registry.HostInSlot(1))));
+			host.Connection.showLog = false;
+			host.Leave(first);
+			host.Leave(second);
+		}
+
+		[Fact]
+		public void TrialModeIsShownPerDeviceAndLogged()
+		{
+			host.Load("trial");
+			PhoneStub phone = host.Join("Tester");
+			Assert.True(host.RunUntil(() => host.Drawn("Tester is Normal")));
+			Send(phone, "trial start");
+			Assert.True(host.Drawn("At least one connected device is in Trial Mode: True"));
+			Send(phone, "trial end");
+			Assert.True(host.Drawn("Tester is Normal"));
+			Assert.Equal(2, EngineDriver.Log.FindAll(l => l == "Tester is now Normal").Count);
+			host.Leave(phone);
+		}
+
+		[Fact]
+		public void GyroAndOrientationFollowOnlyPhonesThatReportThem()
+		{
+			host.Load("gyro");
+			PhoneStub plain = host.Join("Plain");
+			Send(plain, "gyro 0 0 1");
+			Assert.False(plain.WaitFor("enableGyro", 0));
+			host.Leave(plain);
+			PhoneStub gyro = host.Join("Gyro", 1);
+			Assert.True(Said(gyro, "invoke enableGyro(True)"));
+			Send(gyro, "gyro 1 0 2");
+			Vector3 position = GameObject.Find("Gyro Cube").transform.position;
+			Assert.True(position.x < 0 && position.y > 0);
+			host.Leave(gyro);
+
+			host.Load("orientation");
+			PhoneStub orientation = host.Join("Turner", 2);
+			Assert.True(Said(orientation, "invoke enableOrientation(True)"));
+			Assert.False(orientation.WaitFor("enableGyro", 0));
+			Send(orientation, "orient 0.6 0 0 0.8");
+			Assert.Equal(new Quaternion(-0.6f, 0, 0, 0.8f), GameObject.Find("Orientation Cube").transform.rotation);
+			host.Leave(orientation);
+		}
+
+		[Fact]
+		public void EasyMoveTurnsWithTiltShowsTouchesAndTheCameraFollows()
+		{
+			host.Load("easymove");
+			GameObject player = GameObject.Find("Player");
+			player.transform.position = new Vector3(10, 0, 0);
+			PhoneStub phone = host.Join("Tester");
+			Send(phone, "accel 0.5 0 0", "touch 7 240 160 Began", "press Fire");
+
+			Assert.NotEqual(Quaternion.identity, player.transform.rotation);
+			Assert.True(host.Drawn("7"));
+			Assert.Contains("got the fire button down", EngineDriver.Log);
+			Assert.Contains("got the fire button up", EngineDriver.Log);
+			Assert.True(Vector3.Distance(GameObject.Find("Main Camera").transform.position, player.transform.position) < 20);
+			host.Leave(phone);
+		}
+	}
+}
