@@ -66,7 +66,8 @@ namespace Player
 		/// <summary>
 		/// The SDK object every scene holds: BMAssets, BMControlScheme with the scene's controls,
 		/// BMConnection and its ObtaNoAuthenticationModule. The object survives LoadLevel; a scene
-		/// built while it lives hands its controls to the surviving scheme.
+		/// built while it lives hands its controls, and the inspector's DevicesAllowed of 1 (a scene may
+		/// raise it after), to the surviving SDK object.
 		/// </summary>
 		public static BMConnection Sdk(params BMDisplayObject[] controls)
 		{
@@ -74,6 +75,7 @@ namespace Player
 			if (live != null)
 			{
 				BMControlScheme.Instance.controls = new List<BMDisplayObject>(controls);
+				live.DevicesAllowed = 1;
 				return live;
 			}
 			GameObject sdk = new GameObject("ObtaNo");

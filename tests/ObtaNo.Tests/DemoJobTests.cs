@@ -72,8 +72,8 @@ namespace ObtaNo.Tests
 			Assert.True(Said(phone, "invoke setTouchInterval(0.05)"));
 
 			Send(phone, "touch 1 100 100 Began 2 300 200 Began", "touch 1 150 120 Moved 2 320 220 Moved");
+			Assert.True(host.RunUntil(() => GameObject.FindGameObjectsWithTag("LineSegment").Length == 2, 3000));
 			List<GameObject> lines = new List<GameObject>(GameObject.FindGameObjectsWithTag("LineSegment"));
-			Assert.Equal(2, lines.Count);
 			Assert.All(lines, line => Assert.Equal(2, line.GetComponent<LineRenderer>().vertexCount));
 
 			Send(phone, "press Clear");

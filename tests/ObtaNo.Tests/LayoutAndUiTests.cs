@@ -112,6 +112,7 @@ namespace ObtaNo.Tests
 			Assert.False(host.Drawn("first"));
 			Assert.False(host.Connection.hasFatalError);
 
+			EngineDriver.RunFrames(60 * 9);
 			BMNotification.Show("note error", BMNotificationType.ERROR);
 			for (int i = 0; i < 9; i++)
 			{
