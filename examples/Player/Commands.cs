@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using ObtaNo;
 using ObtaNo.Devices;
 using UnityEngine;
@@ -43,34 +44,7 @@ namespace Player
 		/// <summary>Splits on spaces; "double quoted" parts keep their spaces.</summary>
 		public static List<string> Split(string line)
 		{
-			List<string> parts = new List<string>();
-			StringBuilder current = null;
-			bool quoted = false;
-			foreach (char c in line)
-			{
-				if (c == '"')
-				{
-					quoted = !quoted;
-					current = current ?? new StringBuilder();
-				}
-				else if (char.IsWhiteSpace(c) && !quoted)
-				{
-					if (current != null)
-					{
-						parts.Add(current.ToString());
-					}
-					current = null;
-				}
-				else
-				{
-					(current = current ?? new StringBuilder()).Append(c);
-				}
-			}
-			if (current != null)
-			{
-				parts.Add(current.ToString());
-			}
-			return parts;
+			return Regex.Matches(line, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).ToList();
 		}
 
 		static string Execute(List<string> a)
@@ -202,7 +176,7 @@ namespace Player
 				|| t == typeof(Color) || t == typeof(Rect) || typeof(UnityEngine.Object).IsAssignableFrom(t);
 		}
 
-		/// <summary>A value as the commands print it: floats to three decimals, engine objects by name.</summary>
+		/// <summary>A value as the commands print it: numbers to three decimals, vectors by their parts, engine objects by name.</summary>
 		public static string Format(object v)
 		{
 			if (v == null || (v is UnityEngine.Object && !(UnityEngine.Object)v))
@@ -218,20 +192,12 @@ namespace Player
 			{
 				return (bool)v ? "true" : "false";
 			}
-			if (v is Vector2)
+			if (v is Vector2 || v is Vector3 || v is Quaternion)
 			{
-				Vector2 v2 = (Vector2)v;
-				return "(" + Format(v2.x) + ", " + Format(v2.y) + ")";
-			}
-			if (v is Vector3)
-			{
-				Vector3 v3 = (Vector3)v;
-				return "(" + Format(v3.x) + ", " + Format(v3.y) + ", " + Format(v3.z) + ")";
-			}
-			if (v is Quaternion)
-			{
-				Quaternion q = (Quaternion)v;
-				return "(" + Format(q.x) + ", " + Format(q.y) + ", " + Format(q.z) + ", " + Format(q.w) + ")";
+				Quaternion q = v is Quaternion ? (Quaternion)v : new Quaternion();
+				Vector3 p = v is Vector3 ? (Vector3)v : v is Vector2 ? (Vector3)(Vector2)v : new Vector3(q.x, q.y, q.z);
+				string parts = Format(p.x) + ", " + Format(p.y) + (v is Vector2 ? "" : ", " + Format(p.z)) + (v is Quaternion ? ", " + Format(q.w) : "");
+				return "(" + parts + ")";
 			}
 			if (v is UnityEngine.Object)
 			{
