@@ -4,17 +4,17 @@ using UnityEngine;
 namespace ObtaNo.Devices
 {
 	/// <summary>
-	/// Accelerometer reading: three floats.
+	/// A reading of three floats, as the accelerometer and the gyroscope send it.
 	/// </summary>
-	public class AccelerationState : BMExternalisable
+	public abstract class Vector3State : BMExternalisable
 	{
 		public float x;
 		public float y;
 		public float z;
 
-		public AccelerationState() {}
+		protected Vector3State() {}
 
-		public AccelerationState(float x, float y, float z)
+		protected Vector3State(float x, float y, float z)
 		{
 			this.x = x;
 			this.y = y;
@@ -38,39 +38,21 @@ namespace ObtaNo.Devices
 		}
 	}
 
-	/// <summary>
-	/// Gyroscope rotation rate: three floats.
-	/// </summary>
-	public class GyroState : BMExternalisable
+	public class AccelerationState : Vector3State
 	{
-		public float x;
-		public float y;
-		public float z;
+		public AccelerationState() {}
 
+		public AccelerationState(float x, float y, float z) : base(x, y, z) {}
+	}
+
+	/// <summary>
+	/// Gyroscope rotation rate.
+	/// </summary>
+	public class GyroState : Vector3State
+	{
 		public GyroState() {}
 
-		public GyroState(float x, float y, float z)
-		{
-			this.x = x;
-			this.y = y;
-			this.z = z;
-		}
-
-		public Vector3 ToVector3() { return new Vector3(x, y, z); }
-
-		public void WriteExternal(BMStream output)
-		{
-			output.WriteFloat(x);
-			output.WriteFloat(y);
-			output.WriteFloat(z);
-		}
-
-		public void ReadExternal(BMStream input)
-		{
-			x = input.ReadFloat();
-			y = input.ReadFloat();
-			z = input.ReadFloat();
-		}
+		public GyroState(float x, float y, float z) : base(x, y, z) {}
 	}
 
 	/// <summary>
