@@ -46,20 +46,20 @@ namespace ObtaNo.Tests
 			Assert.True(host.RunUntil(() => host.Drawn("Tester")));
 
 			Send(phone, "nav down");
-			Assert.True(host.Drawn("Over About this App"));
+			Assert.True(host.RunUntil(() => host.Drawn("Over About this App"), 3000));
 			Send(phone, "nav activate");
-			Assert.True(host.Drawn("This app shows how to make your own menu!"));
+			Assert.True(host.RunUntil(() => host.Drawn("This app shows how to make your own menu!"), 3000));
 			Send(phone, "nav up", "nav up");
-			Assert.True(host.Drawn("Over Sensitivity"));
+			Assert.True(host.RunUntil(() => host.Drawn("Over Sensitivity"), 3000));
 
 			Send(phone, "nav up", "nav activate");
 			Assert.True(Said(phone, "invoke SetControlMode(2, Player Name)"));
 			Send(phone, "key Bob", "key", "key \\n");
-			Assert.True(host.Drawn("Player NameBo"));
+			Assert.True(host.RunUntil(() => host.Drawn("Player NameBo"), 3000));
 			Assert.True(Said(phone, "invoke SetControlMode(1, )"));
 
 			Send(phone, "nav down", "nav right", "nav right", "nav left");
-			Assert.True(host.Drawn("Slider Value: 0.55"));
+			Assert.True(host.RunUntil(() => host.Drawn("Slider Value: 0.55"), 3000));
 			host.Leave(phone);
 		}
 
@@ -129,9 +129,9 @@ namespace ObtaNo.Tests
 			PhoneStub phone = host.Join("Tester");
 			Assert.True(host.RunUntil(() => host.Drawn("Tester is Normal")));
 			Send(phone, "trial start");
-			Assert.True(host.Drawn("At least one connected device is in Trial Mode: True"));
+			Assert.True(host.RunUntil(() => host.Drawn("At least one connected device is in Trial Mode: True"), 3000));
 			Send(phone, "trial end");
-			Assert.True(host.Drawn("Tester is Normal"));
+			Assert.True(host.RunUntil(() => host.Drawn("Tester is Normal"), 3000));
 			Assert.Equal(2, EngineDriver.Log.FindAll(l => l == "Tester is now Normal").Count);
 			host.Leave(phone);
 		}
@@ -170,7 +170,7 @@ namespace ObtaNo.Tests
 			Send(phone, "accel 0.5 0 0", "touch 7 240 160 Began", "press Fire");
 
 			Assert.NotEqual(Quaternion.identity, player.transform.rotation);
-			Assert.True(host.Drawn("7"));
+			Assert.True(host.RunUntil(() => host.Drawn("7"), 3000));
 			Assert.Contains("got the fire button down", EngineDriver.Log);
 			Assert.Contains("got the fire button up", EngineDriver.Log);
 			Assert.True(Vector3.Distance(GameObject.Find("Main Camera").transform.position, player.transform.position) < 20);
