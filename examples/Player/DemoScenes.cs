@@ -82,9 +82,10 @@ namespace Player
 				faces[i] = Blank("card" + (i + 1), 80, 120);
 			}
 			BMDisplayObject[] controls = new BMDisplayObject[8];
+			Texture2D back = Blank("cardBack", 80, 120);
 			for (int i = 0; i < 5; i++)
 			{
-				controls[i] = Control("Card" + (i + 1), "", 15 + i * 92, 20, 80, 120, faces[0]);
+				controls[i] = Control("Card" + (i + 1), "", 15 + i * 92, 20, 80, 120, back);
 			}
 			controls[5] = Control("Shuffle", "onShuffle", 20, 220, 120, 80, Blank("shuffleButton"), "Shuffle");
 			controls[6] = Control("Jump", "", 180, 220, 120, 80, Blank("jumpButton"), "Jump");

@@ -169,10 +169,10 @@ namespace ObtaNo.Tests
 			PhoneStub phone = host.Join("Tester");
 			Send(phone, "accel 0.5 0 0", "touch 7 240 160 Began", "press Fire");
 
-			Assert.NotEqual(Quaternion.identity, player.transform.rotation);
+			Assert.True(host.RunUntil(() => !player.transform.rotation.Equals(Quaternion.identity), 3000));
 			Assert.True(host.RunUntil(() => host.Drawn("7"), 3000));
+			Assert.True(host.RunUntil(() => EngineDriver.Log.Contains("got the fire button up"), 3000));
 			Assert.Contains("got the fire button down", EngineDriver.Log);
-			Assert.Contains("got the fire button up", EngineDriver.Log);
 			Assert.True(Vector3.Distance(GameObject.Find("Main Camera").transform.position, player.transform.position) < 20);
 			host.Leave(phone);
 		}

@@ -92,10 +92,11 @@ namespace ObtaNo.Tests
 		}
 
 		/// <summary>
-		/// Loads a scene for the next test: the SDK object stays, the last scene's listeners go.
+		/// Loads a scene for the next test: the SDK object stays, the last scene's listeners and log lines go.
 		/// </summary>
 		public void Load(string scene)
 		{
+			EngineDriver.ClearLog();
 			phones.ForEach(phone => phone.Dispose());
 			phones.Clear();
 			RunUntil(() => BMConnection.ControllerDevices.Count == 0, 3000);

@@ -141,8 +141,9 @@ namespace ObtaNo.Tests
 		}
 
 		[Fact]
-		public void CapabilitiesTrialAndStatusesReachTheGame()
+		public void CapabilitiesTrialAndStatusesReachBMConnectionPastTheGamesHandler()
 		{
+			host.Load("controls");
 			List<string> seen = new List<string>();
 			host.Connection.CapabilitiesReceived += device => seen.Add("caps");
 			host.Connection.TrialModeChange += device => seen.Add("trial " + device.TrialMode);
@@ -156,11 +157,15 @@ namespace ObtaNo.Tests
 			phone.Command("pause");
 			phone.Command("parsed");
 			Assert.True(host.RunUntil(() => seen.Count == 6));
-
-			Assert.Equal(new[] { "caps", "INITIALIZED Tester", "trial Normal", "trial Normal", "PAUSE Tester", "CONTROLSCHEMEPARSED Tester" }, seen);
-			Assert.True(host.Connection.HasCapabilities(device));
 			Assert.True(host.Connection.HasCapability(device, BMCapability.GYROSCOPE));
 			Assert.False(host.Connection.HasCapability(device, BMCapability.ORIENTATION));
+			phone.Command("call setCapabilities 3");
+			Assert.True(host.RunUntil(() => seen.Count == 7));
+
+			Assert.Equal(new[] { "caps", "INITIALIZED Tester", "trial Normal", "trial Normal", "PAUSE Tester", "CONTROLSCHEMEPARSED Tester", "caps" }, seen);
+			Assert.True(host.Connection.HasCapabilities(device));
+			Assert.True(host.Connection.HasCapability(device, BMCapability.ORIENTATION));
+			Assert.DoesNotContain(EngineDriver.Log, l => l.Contains("No method"));
 			host.Leave(phone);
 			Assert.False(host.Connection.HasCapabilities(device));
 		}

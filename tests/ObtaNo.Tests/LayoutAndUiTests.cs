@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using ObtaNo.Devices;
 using Phone;
 using UnityEngine;
@@ -67,14 +68,22 @@ namespace ObtaNo.Tests
 			host.Load("cards");
 			PhoneStub phone = host.Join("Tester");
 			string layout = NextXml(phone, 0);
-			Assert.Contains("Layout created for device", EngineDriver.Log);
-			Assert.Matches("name=\"Card5\"[^>]*image=\"card[1-5]\"", layout);
+			Assert.Equal(5, Regex.Matches(layout, "name=\"Card[1-5]\"[^>]*image=\"card[1-5]\"").Count);
 
+			// Cards marked with another image, so a shuffle that deals the same faces again still shows.
+			BMControlLayout dealt = BMControlScheme.Instance.GetLayoutForDevice(host.DeviceOf(phone));
+			for (int i = 1; i <= 5; i++)
+			{
+				dealt.GetDisplayObject("Card" + i).UpImage = dealt.GetDisplayObject("Shuffle").UpImage;
+			}
 			int mark = phone.Mark();
+			host.Connection.UpdateControlScheme(host.DeviceOf(phone));
+			Assert.Contains("image=\"shuffleButton\"", NextXml(phone, mark));
+			mark = phone.Mark();
 			phone.Command("press Shuffle");
 			string shuffled = NextXml(phone, mark);
 			Assert.StartsWith("xml updateXML: <update>", shuffled);
-			Assert.Contains("name=\"Card", shuffled);
+			Assert.Equal(5, Regex.Matches(shuffled, "name=\"Card[1-5]\"[^>]*image=\"card[1-5]\"").Count);
 
 			mark = phone.Mark();
 			phone.Command("press Accel");

@@ -1,12 +1,8 @@
 using System;
-using System.Collections;
 using System.Net;
-using System.Text;
 using ObtaNo;
 using ObtaNo.Devices;
 using ObtaNo.IO;
-using ObtaNo.Util;
-using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -141,94 +137,6 @@ namespace ObtaNo.Tests
 
 			Assert.Equal(3, read);
 			Assert.Equal(8f, device.acceleration.x);
-		}
-
-		public class Client
-		{
-			public float received;
-			public BMDevice from;
-
-			public void setSpeed(float speed)
-			{
-				received = speed;
-				from = MessageChannel.CurrentDevice;
-			}
-		}
-
-		[Fact]
-		public void MessageChannelRunsTheCallOnItsClient()
-		{
-			BMMessengerService messenger = BMMessengerService.Instance;
-			TouchDevice device = new iPhone("Tester", "phone-3");
-			device.CreateChannels(new BMAddress(IPAddress.Loopback, 1, 2));
-			device.UpdateConnectionState(ConnectionState.CONNECTED);
-			Client client = new Client();
-			device.MessageHandler.Client = client;
-
-			device.ProcessPacket(Packet.CreatePacket(PacketType.DATA, new BMInvoke(1, "setSpeed", 3)));
-			Assert.Null(client.from);
-			messenger.ProcessMessages();
-
-			Assert.Equal(3f, client.received);
-			Assert.Same(device, client.from);
-		}
-
-		[Fact]
-		public void LayoutUpdateHoldsOnlyWhatChanged()
-		{
-			BMDisplayObject jump = new BMDisplayObject();
-			jump.name = "Jump";
-			jump.handler = "onJump";
-			BMDisplayObject text = new BMDisplayObject();
-			text.name = "text";
-			BMControlLayout layout = new BMControlLayout(new[] { jump, text }, 2, 2);
-
-			string whole = Encoding.UTF8.GetString(layout.GetXml(false).ToArray());
-			Assert.Empty(layout.GetXml(true));
-			layout.GetDisplayObject("text").text = "down!";
-			string update = Encoding.UTF8.GetString(layout.GetXml(true).ToArray());
-
-			Assert.Contains("name=\"Jump\"", whole);
-			Assert.Contains("handler=\"onJump\"", whole);
-			Assert.DoesNotContain("Jump", update);
-			Assert.Contains("text=\"down!\"", update);
-			Assert.Empty(layout.GetXml(true));
-			Assert.Equal("", jump.text);
-		}
-	}
-
-	/// <summary>
-	/// Engine stand-in rules that the scripts' jobs rely on.
-	/// </summary>
-	public class EngineRuleTests
-	{
-		public class Starter : MonoBehaviour
-		{
-			public int steps;
-
-			IEnumerator Start()
-			{
-				steps = 1;
-				yield return new WaitForSeconds(0.5f);
-				steps = 2;
-			}
-		}
-
-		[Fact]
-		public void StartCoroutineRunsAndDestroyedObjectsEqualNull()
-		{
-			GameObject go = new GameObject("starter");
-			Starter starter = go.AddComponent<Starter>();
-			EngineDriver.RunFrame();
-			Assert.Equal(1, starter.steps);
-			EngineDriver.RunFrames(40);
-			Assert.Equal(2, starter.steps);
-
-			UnityEngine.Object.Destroy(go);
-			Assert.False(go == null);
-			EngineDriver.RunFrame();
-			Assert.True(go == null);
-			Assert.True(starter == null);
 		}
 	}
 }

@@ -6,8 +6,9 @@ using ObtaNo.Util.Logging;
 namespace ObtaNo.IO
 {
 	/// <summary>
-	/// Reliable RPC channel. An arriving BMInvoke runs the public method of that name on Client, on
-	/// the thread that pumps BMMessengerService, with CurrentDevice set to this channel's device.
+	/// Reliable RPC channel. An arriving BMInvoke runs the public method of that name on Client (or,
+	/// when Client has none, on BMConnection), on the thread that pumps BMMessengerService, with
+	/// CurrentDevice set to this channel's device.
 	/// </summary>
 	public class MessageChannel : NetChannel
 	{
@@ -47,6 +48,19 @@ namespace ObtaNo.IO
 			SendPacket(Packet.CreatePacket(PacketType.DATA, new BMInvoke(++invokeId, method, args)), toDevice);
 		}
 
+		private static MethodInfo FindMethod(object target, BMInvoke invoke)
+		{
+			MethodInfo method = null;
+			foreach (MethodInfo m in target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
+			{
+				if (m.Name == invoke.Method && m.GetParameters().Length == invoke.Arguments.Length)
+				{
+					method = m;
+				}
+			}
+			return method;
+		}
+
 		public override void ReadPacket(Packet packet)
 		{
 			BMInvoke invoke = packet.Message as BMInvoke;
@@ -54,13 +68,13 @@ namespace ObtaNo.IO
 			{
 				return;
 			}
-			MethodInfo method = null;
-			foreach (MethodInfo m in client.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
+			object target = client;
+			MethodInfo method = FindMethod(client, invoke);
+			if (method == null && BMConnection.getInstance() != null)
 			{
-				if (m.Name == invoke.Method && m.GetParameters().Length == invoke.Arguments.Length)
-				{
-					method = m;
-				}
+				// A call that the game's handler does not answer is BMConnection's own.
+				target = BMConnection.getInstance();
+				method = FindMethod(target, invoke);
 			}
 			if (method == null)
 			{
@@ -82,7 +96,7 @@ namespace ObtaNo.IO
 					args[i] = value;
 				}
 				CurrentDevice = Device;
-				object result = method.Invoke(client, args);
+				object result = method.Invoke(target, args);
 				if (invoke.ReturnMethod != "")
 				{
 					Call(Device, invoke.ReturnMethod, result == null ? new object[0] : new object[] { result });

@@ -27,9 +27,6 @@ namespace ObtaNo.IO
 
 		protected override void Init()
 		{	
-			socket.SetSocketOption(SocketOptionLevel.Socket,
-				SocketOptionName.Debug, 1);
-			
 			socket.SetSocketOption(
 				SocketOptionLevel.Socket, 
 				SocketOptionName.ReuseAddress, 
