@@ -173,7 +173,7 @@ namespace Player
 		static bool Simple(Type t)
 		{
 			return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(Vector2) || t == typeof(Vector3) || t == typeof(Quaternion)
-				|| t == typeof(Color) || t == typeof(Rect) || typeof(UnityEngine.Object).IsAssignableFrom(t);
+				|| t == typeof(Color) || t == typeof(Rect) || t == typeof(JointSpring) || typeof(UnityEngine.Object).IsAssignableFrom(t);
 		}
 
 		/// <summary>A value as the commands print it: numbers to three decimals, vectors by their parts, engine objects by name.</summary>
@@ -202,6 +202,10 @@ namespace Player
 			if (v is UnityEngine.Object)
 			{
 				return ((UnityEngine.Object)v).name;
+			}
+			if (v is JointSpring)
+			{
+				return "target " + Format(((JointSpring)v).targetPosition);
 			}
 			if (v is IEnumerable && !(v is string))
 			{

@@ -96,8 +96,9 @@ namespace Player
 				});
 			}
 
-			// The camera follows the hand.
+			// The camera looks at the arm and follows the hand.
 			GameObject eye = TeaPlace("Main Camera", new Vector3(5, 7, -5), null);
+			eye.transform.LookAt(foreArm.transform);
 			eye.tag = "MainCamera";
 			eye.AddComponent<Camera>();
 			EngineDriver.AddComponent<CameraScript>(eye, c => {

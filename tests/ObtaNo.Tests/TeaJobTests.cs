@@ -25,7 +25,8 @@ namespace ObtaNo.Tests
 			host.Load("tea");
 			PhoneStub phone = host.Join("Tester@gmail.com");
 			Assert.True(host.RunUntil(() => phone.WaitFor("invoke SetControlMode(0, )", 0)));
-			Assert.True(host.RunUntil(() => EngineDriver.LastFrameText().Contains("Tester")));
+			Assert.True(host.RunUntil(() => new List<DrawnItem>(EngineDriver.LastFrameDraws).Exists(d => d.Text == "Tester"
+				&& d.Rect.x >= 0 && d.Rect.x < Screen.width && d.Rect.y >= 0 && d.Rect.y < Screen.height)));
 
 			Vector3 target = GameObject.Find("ArmTarget").transform.position;
 			phone.Command("call onUp down");
