@@ -148,7 +148,7 @@ namespace UnityEngine
 
 	/// <summary>
 	/// A pinhole camera for WorldToScreenPoint/ScreenToWorldPoint (screen pixels, y upward, z the
-	/// distance in front). Camera.main is the first enabled camera tagged "MainCamera" on an active object.
+	/// distance in front). Camera.main is the first camera tagged "MainCamera" on an active object.
 	/// </summary>
 	public class Camera : Behaviour
 	{
@@ -178,10 +178,7 @@ namespace UnityEngine
 					if( !go.activeInHierarchy )
 						continue;
 					foreach( Camera c in go.GetComponents<Camera>() )
-					{
-						if( c.enabled )
-							list.Add( c );
-					}
+						list.Add( c );
 				}
 				return list.ToArray();
 			}

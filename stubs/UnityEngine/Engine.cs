@@ -91,13 +91,6 @@ namespace UnityEngine
 				Input.SetAxis( name, value );
 		}
 
-		/// <summary>Input.mousePosition, in screen pixels (y upward from the bottom).</summary>
-		public static void SetMousePosition( Vector3 position )
-		{
-			lock( frameLock )
-				Input.mousePositionValue = position;
-		}
-
 		/// <summary>
 		/// A click at GUI point (x, y) (pixels, y downward from the top): in the next frame the first
 		/// GUI.Button whose absolute rect holds it returns true.
@@ -294,14 +287,14 @@ namespace UnityEngine
 
 		private static bool Runnable( MonoBehaviour mb )
 		{
-			return mb.IsAlive && mb.enabled && mb.gameObject.activeInHierarchy;
+			return mb.IsAlive && mb.gameObject.activeInHierarchy;
 		}
 
 		private static void RunStarts()
 		{
 			for( int pass = 0; pass < 16; pass++ )
 			{
-				List<MonoBehaviour> fresh = LiveScripts( false ).Where( m => !m.started && m.enabled ).ToList();
+				List<MonoBehaviour> fresh = LiveScripts( false ).Where( m => !m.started ).ToList();
 				if( fresh.Count == 0 )
 					return;
 				foreach( MonoBehaviour mb in fresh )
@@ -457,19 +450,16 @@ namespace UnityEngine
 			return true;
 		}
 
-		internal static void SendMessage( GameObject go, string name, bool hasArg, object arg, SendMessageOptions options )
+		internal static void SendMessage( GameObject go, string name, bool hasArg, object arg )
 		{
-			bool received = false;
 			if( !go.destroyed && go.activeInHierarchy )
 			{
 				foreach( Component c in go.ComponentList() )
 				{
-					if( c is MonoBehaviour && c.IsAlive && CallMessage( c, name, hasArg, arg, out _ ) )
-						received = true;
+					if( c is MonoBehaviour && c.IsAlive )
+						CallMessage( c, name, hasArg, arg, out _ );
 				}
 			}
-			if( !received && options == SendMessageOptions.RequireReceiver )
-				Debug.LogError( "SendMessage " + name + " has no receiver!" );
 		}
 
 		// ---------------------------------------------------------------- components
@@ -530,7 +520,7 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- instantiate
 
-		internal static Object Clone( Object original, Vector3? position, Quaternion? rotation )
+		internal static Object Clone( Object original, Vector3 position, Quaternion rotation )
 		{
 			if( original == null )
 				throw new ArgumentException( "The Object you want to instantiate is null." );
@@ -567,8 +557,8 @@ namespace UnityEngine
 				}
 				pair[1].AfterClone();
 			}
-			root.transform.position = position ?? source.transform.position;
-			root.transform.rotation = rotation ?? source.transform.rotation;
+			root.transform.position = position;
+			root.transform.rotation = rotation;
 			root.activeSelfFlag = source.activeSelfFlag;
 			if( root.activeInHierarchy )
 				AwakeHierarchy( root );
@@ -722,18 +712,6 @@ namespace UnityEngine
 			return co;
 		}
 
-		internal static void StopCoroutines( MonoBehaviour owner )
-		{
-			lock( sceneLock )
-			{
-				foreach( Coroutine co in coroutines )
-				{
-					if( ReferenceEquals( co.owner, owner ) )
-						co.done = true;
-				}
-			}
-		}
-
 		private static void Step( Coroutine co )
 		{
 			object current;
@@ -753,7 +731,6 @@ namespace UnityEngine
 				return;
 			}
 			co.resumeFrame = Time.frameCount + 1;
-			co.waitingFor = null;
 			if( current is WaitForSeconds )
 			{
 				co.waitKind = 1;
@@ -763,16 +740,6 @@ namespace UnityEngine
 			{
 				co.waitKind = 2;
 				co.resumeFrame = inFrame && !inEndOfFrame ? Time.frameCount : Time.frameCount + 1;
-			}
-			else if( current is Coroutine )
-			{
-				co.waitKind = 3;
-				co.waitingFor = (Coroutine)current;
-			}
-			else if( current is IEnumerator )
-			{
-				co.waitKind = 3;
-				co.waitingFor = StartCoroutine( co.owner, (IEnumerator)current );
 			}
 			else
 				co.waitKind = 0;
@@ -801,9 +768,6 @@ namespace UnityEngine
 				case 2:
 					ready = inEndOfFrame && Time.frameCount >= co.resumeFrame;
 					break;
-				case 3:
-					ready = !inEndOfFrame && ( co.waitingFor == null || co.waitingFor.done );
-					break;
 				default:
 					ready = !inEndOfFrame && Time.frameCount >= co.resumeFrame;
 					break;
@@ -821,18 +785,6 @@ namespace UnityEngine
 		{
 			lock( sceneLock )
 				invokes.Add( new PendingInvoke { owner = owner, method = method, due = Time.timeD + delay } );
-		}
-
-		internal static void CancelInvoke( MonoBehaviour owner, string method )
-		{
-			lock( sceneLock )
-				invokes.RemoveAll( i => ReferenceEquals( i.owner, owner ) && ( method == null || i.method == method ) );
-		}
-
-		internal static bool IsInvoking( MonoBehaviour owner, string method )
-		{
-			lock( sceneLock )
-				return invokes.Any( i => ReferenceEquals( i.owner, owner ) && i.method == method );
 		}
 
 		private static void RunInvokes()

@@ -94,11 +94,6 @@ namespace UnityEngine
 				go.transform.root.gameObject.keepOnLoad = true;
 		}
 
-		public static Object Instantiate( Object original )
-		{
-			return Lifecycle.Clone( original, null, null );
-		}
-
 		public static Object Instantiate( Object original, Vector3 position, Quaternion rotation )
 		{
 			return Lifecycle.Clone( original, position, rotation );
@@ -138,7 +133,6 @@ namespace UnityEngine
 
 	public enum SendMessageOptions
 	{
-		RequireReceiver,
 		DontRequireReceiver
 	}
 
@@ -167,8 +161,6 @@ namespace UnityEngine
 
 		public Transform transform { get { return transformComponent; } }
 
-		public bool activeSelf { get { return activeSelfFlag; } }
-
 		public bool activeInHierarchy
 		{
 			get
@@ -180,13 +172,6 @@ namespace UnityEngine
 				}
 				return true;
 			}
-		}
-
-		/// <summary>Old name of activeSelf; setting it is SetActive.</summary>
-		public bool active
-		{
-			get { return activeSelfFlag; }
-			set { SetActive( value ); }
 		}
 
 		/// <summary>Components of an object that becomes active for the first time get their Awake now.</summary>
@@ -207,7 +192,7 @@ namespace UnityEngine
 			return (T)AddComponent( typeof( T ) );
 		}
 
-		public Component AddComponent( Type componentType )
+		private Component AddComponent( Type componentType )
 		{
 			return Lifecycle.AddComponent( this, componentType, null );
 		}
@@ -218,21 +203,11 @@ namespace UnityEngine
 			return c == null ? default( T ) : (T)(object)c;
 		}
 
-		public Component GetComponent( Type type )
+		internal Component GetComponent( Type type )
 		{
 			foreach( Component c in components )
 			{
 				if( !c.destroyed && type.IsInstanceOfType( c ) )
-					return c;
-			}
-			return null;
-		}
-
-		public Component GetComponent( string type )
-		{
-			foreach( Component c in components )
-			{
-				if( !c.destroyed && ( c.GetType().Name == type || c.GetType().FullName == type ) )
 					return c;
 			}
 			return null;
@@ -256,7 +231,7 @@ namespace UnityEngine
 			return all.Length > 0 ? all[0] : default( T );
 		}
 
-		public T[] GetComponentsInChildren<T>()
+		private T[] GetComponentsInChildren<T>()
 		{
 			List<T> list = new List<T>();
 			CollectInChildren( this, list );
@@ -276,24 +251,14 @@ namespace UnityEngine
 		public HingeJoint hingeJoint { get { return GetComponent<HingeJoint>(); } }
 
 		/// <summary>Calls the method of that name, whatever its access, on every script of this object.</summary>
-		public void SendMessage( string methodName )
-		{
-			Lifecycle.SendMessage( this, methodName, false, null, SendMessageOptions.RequireReceiver );
-		}
-
-		public void SendMessage( string methodName, object value )
-		{
-			Lifecycle.SendMessage( this, methodName, true, value, SendMessageOptions.RequireReceiver );
-		}
-
 		public void SendMessage( string methodName, object value, SendMessageOptions options )
 		{
-			Lifecycle.SendMessage( this, methodName, true, value, options );
+			Lifecycle.SendMessage( this, methodName, true, value );
 		}
 
 		public void SendMessage( string methodName, SendMessageOptions options )
 		{
-			Lifecycle.SendMessage( this, methodName, false, null, options );
+			Lifecycle.SendMessage( this, methodName, false, null );
 		}
 
 		/// <summary>The first active game object with that name, or null.</summary>
@@ -353,26 +318,10 @@ namespace UnityEngine
 		}
 
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
-		public HingeJoint hingeJoint { get { return GetComponent<HingeJoint>(); } }
 
 		public T GetComponent<T>()
 		{
 			return owner == null ? default( T ) : owner.GetComponent<T>();
-		}
-
-		public Component GetComponent( Type type )
-		{
-			return owner == null ? null : owner.GetComponent( type );
-		}
-
-		public T[] GetComponents<T>()
-		{
-			return owner == null ? new T[0] : owner.GetComponents<T>();
-		}
-
-		public T GetComponentInChildren<T>()
-		{
-			return owner == null ? default( T ) : owner.GetComponentInChildren<T>();
 		}
 
 		/// <summary>Called on the copy after Instantiate copied the fields, to unshare mutable data.</summary>
@@ -381,10 +330,9 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>A component that can be enabled or disabled.</summary>
+	/// <summary>Base of the scripts, cameras, lights and audio sources.</summary>
 	public class Behaviour : Component
 	{
-		public bool enabled = true;
 	}
 
 	/// <summary>Base of the scripts. Messages (Awake, Start, Update, ...) are found by name whatever their access.</summary>
@@ -396,30 +344,10 @@ namespace UnityEngine
 			return Lifecycle.StartCoroutine( this, routine );
 		}
 
-		public void StopAllCoroutines()
-		{
-			Lifecycle.StopCoroutines( this );
-		}
-
 		/// <summary>Calls the method of that name after time seconds of game time.</summary>
 		public void Invoke( string methodName, float time )
 		{
 			Lifecycle.AddInvoke( this, methodName, time );
-		}
-
-		public void CancelInvoke()
-		{
-			Lifecycle.CancelInvoke( this, null );
-		}
-
-		public void CancelInvoke( string methodName )
-		{
-			Lifecycle.CancelInvoke( this, methodName );
-		}
-
-		public bool IsInvoking( string methodName )
-		{
-			return Lifecycle.IsInvoking( this, methodName );
 		}
 	}
 
@@ -447,13 +375,13 @@ namespace UnityEngine
 			set { localPos = value; }
 		}
 
-		public Quaternion localRotation
+		internal Quaternion localRotation
 		{
 			get { return localRot; }
 			set { localRot = value; }
 		}
 
-		public Vector3 localScale
+		internal Vector3 localScale
 		{
 			get { return localScl; }
 			set { localScl = value; }
@@ -476,16 +404,6 @@ namespace UnityEngine
 			get { return rotation.eulerAngles; }
 			set { rotation = Quaternion.Euler( value ); }
 		}
-
-		public Vector3 localEulerAngles
-		{
-			get { return localRot.eulerAngles; }
-			set { localRot = Quaternion.Euler( value ); }
-		}
-
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
-		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		/// <summary>Setting the parent keeps the world position and rotation.</summary>
 		public Transform parent
@@ -515,7 +433,7 @@ namespace UnityEngine
 			}
 		}
 
-		public Transform root
+		internal Transform root
 		{
 			get
 			{
@@ -526,42 +444,13 @@ namespace UnityEngine
 			}
 		}
 
-		public int childCount { get { return children.Count; } }
-
-		public Transform GetChild( int index )
-		{
-			return children[index];
-		}
-
-		/// <summary>A child by name, or by a path of names separated by '/'.</summary>
-		public Transform Find( string name )
-		{
-			Transform current = this;
-			foreach( string part in name.Split( '/' ) )
-			{
-				Transform next = null;
-				foreach( Transform c in current.children )
-				{
-					if( c.name == part )
-					{
-						next = c;
-						break;
-					}
-				}
-				if( next == null )
-					return null;
-				current = next;
-			}
-			return current;
-		}
-
-		public Vector3 TransformPoint( Vector3 point )
+		private Vector3 TransformPoint( Vector3 point )
 		{
 			Vector3 p = localPos + localRot * Vector3.Scale( localScl, point );
 			return parentTransform == null ? p : parentTransform.TransformPoint( p );
 		}
 
-		public Vector3 InverseTransformPoint( Vector3 point )
+		private Vector3 InverseTransformPoint( Vector3 point )
 		{
 			Vector3 p = parentTransform == null ? point : parentTransform.InverseTransformPoint( point );
 			p = Quaternion.Inverse( localRot ) * ( p - localPos );
@@ -571,11 +460,6 @@ namespace UnityEngine
 		private static float Div( float a, float b )
 		{
 			return b == 0f ? 0f : a / b;
-		}
-
-		public Vector3 TransformDirection( Vector3 direction )
-		{
-			return rotation * direction;
 		}
 
 		public Vector3 InverseTransformDirection( Vector3 direction )
@@ -594,7 +478,7 @@ namespace UnityEngine
 			LookAt( target.position );
 		}
 
-		public void LookAt( Vector3 worldPosition )
+		private void LookAt( Vector3 worldPosition )
 		{
 			Vector3 dir = worldPosition - position;
 			if( dir.sqrMagnitude > 0f )
@@ -606,9 +490,9 @@ namespace UnityEngine
 	[AttributeUsage( AttributeTargets.Class, AllowMultiple = true, Inherited = true )]
 	public sealed class RequireComponent : Attribute
 	{
-		public Type m_Type0;
-		public Type m_Type1;
-		public Type m_Type2;
+		internal Type m_Type0;
+		internal Type m_Type1;
+		internal Type m_Type2;
 
 		public RequireComponent( Type requiredComponent, Type requiredComponent2 = null, Type requiredComponent3 = null )
 		{
@@ -624,12 +508,8 @@ namespace UnityEngine
 	{
 	}
 
-	public class YieldInstruction
-	{
-	}
-
 	/// <summary>Resumes a coroutine once that many seconds of game (scaled) time have passed.</summary>
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal readonly float seconds;
 
@@ -640,19 +520,18 @@ namespace UnityEngine
 	}
 
 	/// <summary>Resumes a coroutine at the end of the frame, after OnGUI.</summary>
-	public sealed class WaitForEndOfFrame : YieldInstruction
+	public sealed class WaitForEndOfFrame
 	{
 	}
 
-	/// <summary>A running coroutine; yielding it waits for it to finish.</summary>
-	public sealed class Coroutine : YieldInstruction
+	/// <summary>A running coroutine.</summary>
+	public sealed class Coroutine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
 		internal bool done;
-		internal int waitKind;            // 0 next frame, 1 seconds, 2 end of frame, 3 other coroutine
+		internal int waitKind;            // 0 next frame, 1 seconds, 2 end of frame
 		internal float resumeTime;
 		internal int resumeFrame;
-		internal Coroutine waitingFor;
 	}
 }

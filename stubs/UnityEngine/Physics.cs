@@ -39,11 +39,6 @@ namespace UnityEngine
 			totalForce += force;
 		}
 
-		public void AddRelativeForce( Vector3 force )
-		{
-			AddForce( transform.TransformDirection( force ), ForceMode.Force );
-		}
-
 		public void AddTorque( Vector3 torque )
 		{
 			lastTorque = torque;
