@@ -22,10 +22,6 @@ namespace UnityEngine
 
 	public class Font : Object
 	{
-		public Font()
-		{
-		}
-
 		public Font( string name )
 		{
 			this.name = name;
@@ -36,28 +32,15 @@ namespace UnityEngine
 	{
 	}
 
-	/// <summary>Data only: Play/Stop set isPlaying, PlayOneShot records the clip it was given.</summary>
+	/// <summary>Data only: Play and PlayOneShot do nothing.</summary>
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
 		public float volume = 1f;
 		public float pitch = 1f;
 
-		/// <summary>Record: the last clip PlayOneShot was given, the volume scale, and how many one-shots so far.</summary>
-		public AudioClip lastOneShot;
-		public float lastOneShotVolume;
-		public int oneShotCount;
-
-		public bool isPlaying { get; private set; }
-
 		public void Play()
 		{
-			isPlaying = true;
-		}
-
-		public void Stop()
-		{
-			isPlaying = false;
 		}
 
 		public void PlayOneShot( AudioClip clip )
@@ -67,47 +50,26 @@ namespace UnityEngine
 
 		public void PlayOneShot( AudioClip clip, float volumeScale )
 		{
-			lastOneShot = clip;
-			lastOneShotVolume = volumeScale;
-			oneShotCount++;
 		}
 	}
 
 	public class Light : Behaviour
 	{
 		public Color color = Color.white;
-		public float intensity = 1f;
 	}
 
-	/// <summary>Data only: Emit counts the particles asked for.</summary>
+	/// <summary>Data only: Emit does nothing.</summary>
 	public class ParticleSystem : Component
 	{
-		public bool enableEmission = true;
-		/// <summary>Record: the last Emit count and the total of all Emit counts.</summary>
-		public int lastEmitCount;
-		public int emittedCount;
-
 		public void Emit( int count )
 		{
-			lastEmitCount = count;
-			emittedCount += count;
 		}
 	}
 
-	public class Renderer : Component
+	/// <summary>Data only: keeps the vertices it is given.</summary>
+	public class LineRenderer : Component
 	{
-		public bool enabled = true;
-	}
-
-	/// <summary>Data only: keeps the vertices, widths and colours it is given.</summary>
-	public class LineRenderer : Renderer
-	{
-		public Vector3[] positions = new Vector3[0];
-		public float startWidth = 1f;
-		public float endWidth = 1f;
-		public Color startColor = Color.white;
-		public Color endColor = Color.white;
-		public bool useWorldSpace = true;
+		private Vector3[] positions = new Vector3[0];
 
 		public int vertexCount { get { return positions.Length; } }
 
@@ -130,14 +92,6 @@ namespace UnityEngine
 
 		public void SetWidth( float start, float end )
 		{
-			startWidth = start;
-			endWidth = end;
-		}
-
-		public void SetColors( Color start, Color end )
-		{
-			startColor = start;
-			endColor = end;
 		}
 
 		internal override void AfterClone()
@@ -152,7 +106,7 @@ namespace UnityEngine
 	/// </summary>
 	public class Camera : Behaviour
 	{
-		public float fieldOfView = 60f;
+		private float fieldOfView = 60f;
 		public Rect pixelRect = new Rect( 0f, 0f, Screen.width, Screen.height );
 
 		public int pixelWidth { get { return (int)pixelRect.width; } }

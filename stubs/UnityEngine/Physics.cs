@@ -5,50 +5,27 @@ namespace UnityEngine
 {
 	public enum ForceMode
 	{
-		Force,
-		Acceleration,
-		Impulse,
-		VelocityChange
+		Acceleration
 	}
 
-	/// <summary>Data only: forces are recorded (last one and running sum), never applied.</summary>
+	/// <summary>Data only: the last force is recorded, never applied.</summary>
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity;
-		public Vector3 angularVelocity;
-		public float mass = 1f;
-		public bool isKinematic;
 		public bool useGravity = true;
 
-		/// <summary>Record: the last force given to AddForce/AddRelativeForce (relative ones in world axes) and its mode.</summary>
+		/// <summary>Record: the last force given to AddForce.</summary>
 		public Vector3 lastForce;
-		public ForceMode lastForceMode;
-		/// <summary>Record: the sum of every force given so far.</summary>
-		public Vector3 totalForce;
-		public Vector3 lastTorque;
-
-		public void AddForce( Vector3 force )
-		{
-			AddForce( force, ForceMode.Force );
-		}
 
 		public void AddForce( Vector3 force, ForceMode mode )
 		{
 			lastForce = force;
-			lastForceMode = mode;
-			totalForce += force;
-		}
-
-		public void AddTorque( Vector3 torque )
-		{
-			lastTorque = torque;
 		}
 	}
 
 	/// <summary>Data only; the driver's Trigger/Collide calls stand for the physics.</summary>
 	public class Collider : Component
 	{
-		public bool enabled = true;
 		public bool isTrigger;
 
 		// A collider for an object that has none, so a trigger still describes it.
@@ -71,7 +48,6 @@ namespace UnityEngine
 		}
 
 		public GameObject gameObject { get { return other; } }
-		public Transform transform { get { return other.transform; } }
 		public Rigidbody rigidbody { get { return other.GetComponent<Rigidbody>(); } }
 		public Collider collider { get { return other.GetComponent<Collider>() ?? Collider.Bare( other ); } }
 
@@ -85,8 +61,6 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Vector3 point;
-		public Vector3 normal;
-		public float distance;
 	}
 
 	public static class Physics
@@ -106,40 +80,21 @@ namespace UnityEngine
 		public float targetPosition;
 	}
 
-	public struct JointMotor
-	{
-		public float targetVelocity;
-		public float force;
-		public bool freeSpin;
-	}
-
-	public struct JointLimits
-	{
-		public float min;
-		public float max;
-	}
-
 	public class Joint : Component
 	{
 		public Rigidbody connectedBody;
 		public float breakForce = float.PositiveInfinity;
-		public float breakTorque = float.PositiveInfinity;
 	}
 
 	public class HingeJoint : Joint
 	{
 		public JointSpring spring;
-		public JointMotor motor;
-		public JointLimits limits;
 		public bool useSpring;
-		public bool useMotor;
-		public bool useLimits;
 	}
 
 	public class SpringJoint : Joint
 	{
 		public float spring = 10f;
-		public float damper = 0.2f;
 		public float minDistance;
 		public float maxDistance;
 	}
