@@ -104,10 +104,6 @@ namespace Player
 
 		static KeyCode Key(string name)
 		{
-			if (name.Length == 1 && char.IsDigit(name[0]))
-			{
-				name = "Alpha" + name;
-			}
 			foreach (string n in Enum.GetNames(typeof(KeyCode)))
 			{
 				if (string.Equals(n, name, StringComparison.OrdinalIgnoreCase))
