@@ -12,12 +12,11 @@ namespace UnityEngine
 		private static float delta;
 
 		public static float timeScale = 1f;
-		public static float fixedDeltaTime = EngineDriver.FrameStep;
 
 		public static float time { get { return (float)timeD; } }
 		public static float deltaTime { get { return delta; } }
 		public static float realtimeSinceStartup { get { return (float)realD; } }
-		public static int frameCount { get; private set; }
+		internal static int frameCount { get; private set; }
 
 		internal static void Advance()
 		{
@@ -34,7 +33,6 @@ namespace UnityEngine
 		private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> autoRelease = new HashSet<KeyCode>();
 		private static readonly bool[] mouse = new bool[3];
-		private static readonly bool[] mouseLastFrame = new bool[3];
 		private static readonly bool[] mouseThisFrame = new bool[3];
 		private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		private static HashSet<KeyCode> keysThisFrame = new HashSet<KeyCode>();
@@ -61,16 +59,6 @@ namespace UnityEngine
 		public static bool GetMouseButton( int button )
 		{
 			return button >= 0 && button < 3 && mouseThisFrame[button];
-		}
-
-		public static bool GetMouseButtonDown( int button )
-		{
-			return GetMouseButton( button ) && !mouseLastFrame[button];
-		}
-
-		public static bool GetMouseButtonUp( int button )
-		{
-			return button >= 0 && button < 3 && !mouseThisFrame[button] && mouseLastFrame[button];
 		}
 
 		/// <summary>The value the driver set for the axis (0 for an axis never set).</summary>
@@ -114,8 +102,6 @@ namespace UnityEngine
 		internal static void EndFrame()
 		{
 			keysPrevious = keysThisFrame;
-			for( int i = 0; i < 3; i++ )
-				mouseLastFrame[i] = mouseThisFrame[i];
 			foreach( KeyCode k in autoRelease )
 				held.Remove( k );
 			autoRelease.Clear();
@@ -130,7 +116,6 @@ namespace UnityEngine
 			for( int i = 0; i < 3; i++ )
 			{
 				mouse[i] = false;
-				mouseLastFrame[i] = false;
 				mouseThisFrame[i] = false;
 			}
 			axes.Clear();
@@ -140,25 +125,15 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None,
-		Backspace, Tab, Return, Escape, Space, Delete,
-		Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		UpArrow, DownArrow, RightArrow, LeftArrow,
-		F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-		RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-		Mouse0, Mouse1, Mouse2
+		Space,
+		E, H, L, M, Q, R, T, V, W,
+		F1, F2, F3, F10,
+		LeftShift
 	}
 
 	public enum RuntimePlatform
 	{
-		OSXPlayer,
-		WindowsPlayer,
-		LinuxPlayer,
-		OSXWebPlayer,
-		WindowsWebPlayer,
-		IPhonePlayer,
-		Android
+		LinuxPlayer
 	}
 
 	/// <summary>The host application: no web page around it; URLs and page calls are printed.</summary>
@@ -220,11 +195,6 @@ namespace UnityEngine
 		{
 			return level;
 		}
-
-		public static void SetQualityLevel( int index )
-		{
-			level = index;
-		}
 	}
 
 	/// <summary>Log calls print one line on stdout (EngineDriver.EchoLog) and add it to EngineDriver.Log.</summary>
@@ -251,7 +221,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>The exception's type and message, and where it was thrown.</summary>
-		public static void LogException( Exception exception )
+		internal static void LogException( Exception exception )
 		{
 			string where = "";
 			if( exception.StackTrace != null )
@@ -260,10 +230,6 @@ namespace UnityEngine
 		}
 
 		public static void DrawRay( Vector3 start, Vector3 dir )
-		{
-		}
-
-		public static void DrawLine( Vector3 start, Vector3 end )
 		{
 		}
 	}
