@@ -9,16 +9,15 @@ namespace UnityEngine
 	public sealed class DrawnItem
 	{
 		/// <summary>Label, Box, Button, TextField, TextArea, Slider or Texture.</summary>
-		public string Kind;
+		internal string Kind;
 		public string Text;
 		/// <summary>The texture's name (Texture draws and texture buttons), else null.</summary>
 		public string Texture;
 		/// <summary>GUI pixels, y downward from the top of the screen.</summary>
 		public Rect Rect;
-		public int Depth;
 		public Color Color;
 		/// <summary>A slider's value.</summary>
-		public float Value;
+		internal float Value;
 
 		public override string ToString()
 		{
@@ -35,48 +34,34 @@ namespace UnityEngine
 
 	public enum TextAnchor
 	{
-		UpperLeft, UpperCenter, UpperRight,
-		MiddleLeft, MiddleCenter, MiddleRight,
-		LowerLeft, LowerCenter, LowerRight
+		UpperLeft,
+		MiddleCenter
 	}
 
 	public enum ScaleMode
 	{
-		StretchToFill,
-		ScaleAndCrop,
-		ScaleToFit
+		StretchToFill
 	}
 
 	public class RectOffset
 	{
-		public int left;
-		public int right;
-		public int top;
-		public int bottom;
-
-		public RectOffset()
+		internal RectOffset()
 		{
 		}
 
 		public RectOffset( int left, int right, int top, int bottom )
 		{
-			this.left = left;
-			this.right = right;
-			this.top = top;
-			this.bottom = bottom;
 		}
 	}
 
 	public class GUIStyleState
 	{
 		public Color textColor = Color.black;
-		public Texture2D background;
 	}
 
-	/// <summary>How a control looks: data only. A string converts to the skin's style of that name ("label", "box", ...).</summary>
+	/// <summary>How a control looks: data only. A string (a style name) converts to a new style.</summary>
 	public class GUIStyle
 	{
-		public string name = "";
 		public GUIStyleState normal = new GUIStyleState();
 		public Font font;
 		public int fontSize;
@@ -90,33 +75,16 @@ namespace UnityEngine
 
 		public GUIStyle( string name )
 		{
-			this.name = name;
 		}
 
 		public static implicit operator GUIStyle( string name )
 		{
-			return GUI.skin.Find( name ) ?? new GUIStyle( name );
+			return new GUIStyle( name );
 		}
 	}
 
 	public class GUISkin : Object
 	{
-		public Font font;
-		public GUIStyle box = new GUIStyle( "box" );
-		public GUIStyle label = new GUIStyle( "label" );
-		public GUIStyle button = new GUIStyle( "button" );
-		public GUIStyle textField = new GUIStyle( "textfield" );
-		public GUIStyle textArea = new GUIStyle( "textarea" );
-
-		internal GUIStyle Find( string styleName )
-		{
-			foreach( GUIStyle s in new GUIStyle[] { box, label, button, textField, textArea } )
-			{
-				if( s != null && string.Equals( s.name, styleName, StringComparison.OrdinalIgnoreCase ) )
-					return s;
-			}
-			return null;
-		}
 	}
 
 	public static class GUIUtility
@@ -135,7 +103,7 @@ namespace UnityEngine
 	/// <summary>
 	/// Records every control an OnGUI call draws. Button returns true in the frame the driver clicked
 	/// inside its absolute rect (the first such button takes the click). GUI state (color, matrix, depth,
-	/// enabled, skin, groups) starts afresh for each script's OnGUI call.
+	/// skin, groups) starts afresh for each script's OnGUI call.
 	/// </summary>
 	public static class GUI
 	{
@@ -147,12 +115,8 @@ namespace UnityEngine
 		internal static Vector2? pendingClick;
 		private static Vector2? activeClick;
 		private static bool clickUsed;
-		private static string focusedControl = "";
 
 		public static Color color = Color.white;
-		public static Color contentColor = Color.white;
-		public static Color backgroundColor = Color.white;
-		public static bool enabled = true;
 		public static int depth;
 
 		public static GUISkin skin
@@ -178,9 +142,6 @@ namespace UnityEngine
 		internal static void BeginCall()
 		{
 			color = Color.white;
-			contentColor = Color.white;
-			backgroundColor = Color.white;
-			enabled = true;
 			depth = 0;
 			skinValue = null;
 			matrixValue = Matrix4x4.identity;
@@ -225,7 +186,6 @@ namespace UnityEngine
 				Text = text,
 				Texture = ReferenceEquals( texture, null ) ? null : texture.name,
 				Rect = abs,
-				Depth = depth,
 				Color = color
 			} );
 			return abs;
@@ -233,7 +193,7 @@ namespace UnityEngine
 
 		private static bool Clicked( Rect abs )
 		{
-			if( !enabled || clickUsed || !activeClick.HasValue || !abs.Contains( activeClick.Value ) )
+			if( clickUsed || !activeClick.HasValue || !abs.Contains( activeClick.Value ) )
 				return false;
 			clickUsed = true;
 			return true;
@@ -317,12 +277,6 @@ namespace UnityEngine
 
 		public static void FocusControl( string name )
 		{
-			focusedControl = name ?? "";
-		}
-
-		public static string GetNameOfFocusedControl()
-		{
-			return focusedControl;
 		}
 	}
 
