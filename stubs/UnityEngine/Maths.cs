@@ -38,18 +38,11 @@ namespace UnityEngine
 			this.z = z;
 		}
 
-		public Vector3( float x, float y )
-		{
-			this.x = x;
-			this.y = y;
-			this.z = 0f;
-		}
-
 		public static Vector3 zero { get { return new Vector3( 0f, 0f, 0f ); } }
-		public static Vector3 one { get { return new Vector3( 1f, 1f, 1f ); } }
+		internal static Vector3 one { get { return new Vector3( 1f, 1f, 1f ); } }
 		public static Vector3 up { get { return new Vector3( 0f, 1f, 0f ); } }
-		public static Vector3 right { get { return new Vector3( 1f, 0f, 0f ); } }
-		public static Vector3 forward { get { return new Vector3( 0f, 0f, 1f ); } }
+		internal static Vector3 right { get { return new Vector3( 1f, 0f, 0f ); } }
+		internal static Vector3 forward { get { return new Vector3( 0f, 0f, 1f ); } }
 
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public float magnitude { get { return (float)Math.Sqrt( sqrMagnitude ); } }
@@ -63,17 +56,7 @@ namespace UnityEngine
 			}
 		}
 
-		public void Normalize()
-		{
-			this = normalized;
-		}
-
-		public static float Dot( Vector3 a, Vector3 b )
-		{
-			return a.x * b.x + a.y * b.y + a.z * b.z;
-		}
-
-		public static Vector3 Cross( Vector3 a, Vector3 b )
+		internal static Vector3 Cross( Vector3 a, Vector3 b )
 		{
 			return new Vector3( a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x );
 		}
@@ -83,7 +66,7 @@ namespace UnityEngine
 			return ( a - b ).magnitude;
 		}
 
-		public static Vector3 Scale( Vector3 a, Vector3 b )
+		internal static Vector3 Scale( Vector3 a, Vector3 b )
 		{
 			return new Vector3( a.x * b.x, a.y * b.y, a.z * b.z );
 		}
@@ -99,7 +82,6 @@ namespace UnityEngine
 		public static Vector3 operator -( Vector3 a, Vector3 b ) { return new Vector3( a.x - b.x, a.y - b.y, a.z - b.z ); }
 		public static Vector3 operator -( Vector3 a ) { return new Vector3( -a.x, -a.y, -a.z ); }
 		public static Vector3 operator *( Vector3 a, float d ) { return new Vector3( a.x * d, a.y * d, a.z * d ); }
-		public static Vector3 operator *( float d, Vector3 a ) { return new Vector3( a.x * d, a.y * d, a.z * d ); }
 		public static Vector3 operator /( Vector3 a, float d ) { return new Vector3( a.x / d, a.y / d, a.z / d ); }
 
 		/// <summary>Equal when closer than 1e-5.</summary>
@@ -151,17 +133,17 @@ namespace UnityEngine
 			return new Quaternion( n.x * s, n.y * s, n.z * s, (float)Math.Cos( half ) );
 		}
 
-		public static Quaternion Euler( float x, float y, float z )
+		internal static Quaternion Euler( float x, float y, float z )
 		{
 			return AngleAxis( y, Vector3.up ) * AngleAxis( x, Vector3.right ) * AngleAxis( z, Vector3.forward );
 		}
 
-		public static Quaternion Euler( Vector3 euler )
+		internal static Quaternion Euler( Vector3 euler )
 		{
 			return Euler( euler.x, euler.y, euler.z );
 		}
 
-		public Vector3 eulerAngles
+		internal Vector3 eulerAngles
 		{
 			get
 			{
@@ -188,10 +170,6 @@ namespace UnityEngine
 				}
 				return new Vector3( Wrap( ax ), Wrap( ay ), Wrap( az ) );
 			}
-			set
-			{
-				this = Euler( value );
-			}
 		}
 
 		private static float Wrap( double radians )
@@ -200,7 +178,7 @@ namespace UnityEngine
 			return d < 0f ? d + 360f : d;
 		}
 
-		public static Quaternion Inverse( Quaternion q )
+		internal static Quaternion Inverse( Quaternion q )
 		{
 			float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
 			if( n <= 0f )
@@ -209,7 +187,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>A rotation whose forward is 'forward' and whose up is as close to 'upwards' as it can be.</summary>
-		public static Quaternion LookRotation( Vector3 forward, Vector3 upwards )
+		internal static Quaternion LookRotation( Vector3 forward, Vector3 upwards )
 		{
 			Vector3 f = forward.normalized;
 			if( f.sqrMagnitude == 0f )
@@ -275,10 +253,10 @@ namespace UnityEngine
 	/// <summary>A 4x4 matrix (mRC: row R, column C); GUI.matrix uses it on GUI points.</summary>
 	public struct Matrix4x4
 	{
-		public float m00, m01, m02, m03;
-		public float m10, m11, m12, m13;
-		public float m20, m21, m22, m23;
-		public float m30, m31, m32, m33;
+		internal float m00, m01, m02, m03;
+		internal float m10, m11, m12, m13;
+		internal float m20, m21, m22, m23;
+		internal float m30, m31, m32, m33;
 
 		private float[] ToArray()
 		{
@@ -294,7 +272,7 @@ namespace UnityEngine
 			};
 		}
 
-		public static Matrix4x4 identity { get { return new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f }; } }
+		internal static Matrix4x4 identity { get { return new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f }; } }
 
 		/// <summary>Translation, then rotation, then scale applied to a point: T * R * S.</summary>
 		public static Matrix4x4 TRS( Vector3 pos, Quaternion q, Vector3 s )
@@ -323,7 +301,7 @@ namespace UnityEngine
 			return FromArray( r );
 		}
 
-		public Vector3 MultiplyPoint3x4( Vector3 p )
+		internal Vector3 MultiplyPoint3x4( Vector3 p )
 		{
 			return new Vector3(
 				m00 * p.x + m01 * p.y + m02 * p.z + m03,
@@ -348,22 +326,10 @@ namespace UnityEngine
 			this.a = a;
 		}
 
-		public Color( float r, float g, float b ) : this( r, g, b, 1f )
-		{
-		}
-
 		public static Color white { get { return new Color( 1f, 1f, 1f, 1f ); } }
 		public static Color black { get { return new Color( 0f, 0f, 0f, 1f ); } }
 		public static Color red { get { return new Color( 1f, 0f, 0f, 1f ); } }
 		public static Color green { get { return new Color( 0f, 1f, 0f, 1f ); } }
-		public static Color clear { get { return new Color( 0f, 0f, 0f, 0f ); } }
-
-		public static Color Lerp( Color a, Color b, float t )
-		{
-			t = Mathf.Clamp01( t );
-			return new Color( a.r + ( b.r - a.r ) * t, a.g + ( b.g - a.g ) * t, a.b + ( b.b - a.b ) * t, a.a + ( b.a - a.a ) * t );
-		}
-
 
 		public override string ToString()
 		{
@@ -386,12 +352,12 @@ namespace UnityEngine
 			this.height = height;
 		}
 
-		public float xMin { get { return x; } }
-		public float yMin { get { return y; } }
-		public float xMax { get { return x + width; } }
-		public float yMax { get { return y + height; } }
+		private float xMin { get { return x; } }
+		private float yMin { get { return y; } }
+		private float xMax { get { return x + width; } }
+		private float yMax { get { return y + height; } }
 
-		public bool Contains( Vector2 point )
+		internal bool Contains( Vector2 point )
 		{
 			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 		}
@@ -410,22 +376,14 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public const float PI = (float)Math.PI;
-		public const float Deg2Rad = (float)( Math.PI / 180.0 );
-		public const float Rad2Deg = (float)( 180.0 / Math.PI );
+		internal const float Deg2Rad = (float)( Math.PI / 180.0 );
+		internal const float Rad2Deg = (float)( 180.0 / Math.PI );
 
 		public static float Sin( float f ) { return (float)Math.Sin( f ); }
-		public static float Tan( float f ) { return (float)Math.Tan( f ); }
-		public static float Abs( float f ) { return Math.Abs( f ); }
-		public static float Min( float a, float b ) { return a < b ? a : b; }
-		public static float Max( float a, float b ) { return a > b ? a : b; }
+		internal static float Tan( float f ) { return (float)Math.Tan( f ); }
 		public static int Max( int a, int b ) { return a > b ? a : b; }
 
-		public static float Clamp( float value, float min, float max )
-		{
-			return value < min ? min : ( value > max ? max : value );
-		}
-
-		public static int Clamp( int value, int min, int max )
+		internal static float Clamp( float value, float min, float max )
 		{
 			return value < min ? min : ( value > max ? max : value );
 		}
@@ -442,28 +400,15 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Random numbers from one System.Random (InitState re-seeds it).</summary>
+	/// <summary>Random numbers from one System.Random.</summary>
 	public static class Random
 	{
 		private static System.Random rng = new System.Random();
-
-		public static void InitState( int seed )
-		{
-			rng = new System.Random( seed );
-		}
 
 		/// <summary>min inclusive, max exclusive (min when max &lt;= min).</summary>
 		public static int Range( int min, int max )
 		{
 			return max <= min ? min : rng.Next( min, max );
 		}
-
-		/// <summary>min and max inclusive.</summary>
-		public static float Range( float min, float max )
-		{
-			return min + (float)( rng.NextDouble() * ( max - min ) );
-		}
-
-		public static float value { get { return (float)rng.NextDouble(); } }
 	}
 }
