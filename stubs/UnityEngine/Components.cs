@@ -33,7 +33,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>Data only: Play and PlayOneShot do nothing.</summary>
-	public class AudioSource : Behaviour
+	public class AudioSource : Component
 	{
 		public AudioClip clip;
 		public float volume = 1f;
@@ -53,7 +53,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Light : Behaviour
+	public class Light : Component
 	{
 		public Color color = Color.white;
 	}
@@ -104,7 +104,7 @@ namespace UnityEngine
 	/// A pinhole camera for WorldToScreenPoint/ScreenToWorldPoint (screen pixels, y upward, z the
 	/// distance in front). Camera.main is the first camera tagged "MainCamera" on an active object.
 	/// </summary>
-	public class Camera : Behaviour
+	public class Camera : Component
 	{
 		private float fieldOfView = 60f;
 		public Rect pixelRect = new Rect( 0f, 0f, Screen.width, Screen.height );

@@ -330,13 +330,8 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Base of the scripts, cameras, lights and audio sources.</summary>
-	public class Behaviour : Component
-	{
-	}
-
 	/// <summary>Base of the scripts. Messages (Awake, Start, Update, ...) are found by name whatever their access.</summary>
-	public class MonoBehaviour : Behaviour
+	public class MonoBehaviour : Component
 	{
 		/// <summary>Runs the routine up to its first yield now, then on from frame to frame.</summary>
 		public Coroutine StartCoroutine( IEnumerator routine )
