@@ -4,7 +4,7 @@ using System;
 namespace Registry
 {
 	/// <summary>
-	/// dotnet run --project stubs/Registry -- [--port 8088]. Commands on stdin: slots, quit (EOF quits).
+	/// dotnet run --project stubs/Registry -- [--port 8088]. Commands on stdin: quit (EOF quits).
 	/// </summary>
 	internal static class Program
 	{
@@ -34,13 +34,9 @@ namespace Registry
 					{
 						break;
 					}
-					if (line == "slots")
+					if (line != "")
 					{
-						server.PrintSlots();
-					}
-					else if (line != "")
-					{
-						Console.WriteLine("commands: slots, quit");
+						Console.WriteLine("commands: quit");
 					}
 				}
 			}

@@ -71,20 +71,7 @@ namespace Registry
 			return host == null || host.visible;
 		}
 
-		public void PrintSlots()
-		{
-			lock (clients)
-			{
-				foreach (Client c in clients.FindAll(c => c.slot > 0))
-				{
-					log.Print("slot " + c.slot + ": " + c.hostId + " visible " + c.visible);
-				}
-			}
-		}
-
-		public List<string> Lines { get { return log.Lines; } }
 		public int Mark() { return log.Mark(); }
-		public bool WaitFor(string text, int timeoutMs) { return log.WaitFor(text, timeoutMs, 0); }
 		public bool WaitFor(string text, int timeoutMs, int fromIndex) { return log.WaitFor(text, timeoutMs, fromIndex); }
 
 		private void AcceptLoop()
