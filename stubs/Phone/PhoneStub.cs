@@ -87,7 +87,6 @@ namespace Phone
 		public List<string> Lines { get { return log.Lines; } }
 		public int Mark() { return log.Mark(); }
 		public bool WaitFor(string text, int timeoutMs) { return log.WaitFor(text, timeoutMs, 0); }
-		public bool WaitFor(string text, int timeoutMs, int fromIndex) { return log.WaitFor(text, timeoutMs, fromIndex); }
 
 		/// <summary>
 		/// Opens the ports, then asks the registry for the host in the slot.
@@ -366,12 +365,13 @@ namespace Phone
 		}
 
 		/// <summary>
-		/// One Packet in one datagram to the host's ACKed UDP address; sequence -1 takes the
-		/// channel's next number (a smaller one makes a late packet).
+		/// One Packet in one datagram to the host's ACKed UDP address, with the channel's next
+		/// sequence number.
 		/// </summary>
-		public void SendUdp(int channel, BMExternalisable message, int sequence = -1)
+		public void SendUdp(int channel, BMExternalisable message)
 		{
 			IPEndPoint to;
+			int sequence;
 			lock (sync)
 			{
 				to = hostUdp;
@@ -382,11 +382,8 @@ namespace Phone
 				}
 				int last;
 				udpSequences.TryGetValue(channel, out last);
-				if (sequence < 0)
-				{
-					sequence = last + 1;
-				}
-				udpSequences[channel] = Math.Max(last, sequence);
+				sequence = last + 1;
+				udpSequences[channel] = sequence;
 			}
 			BMStream output = new BMStream();
 			output.WriteObject(NewPacket(channel, sequence, message));
