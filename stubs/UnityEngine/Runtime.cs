@@ -37,9 +37,9 @@ namespace UnityEngine
 		private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		private static HashSet<KeyCode> keysThisFrame = new HashSet<KeyCode>();
 		private static HashSet<KeyCode> keysPrevious = new HashSet<KeyCode>();
-		internal static Vector3 mousePositionValue;
 
-		public static Vector3 mousePosition { get { return mousePositionValue; } }
+		/// <summary>Always (0, 0, 0): the driver sets no mouse position.</summary>
+		public static Vector3 mousePosition { get { return Vector3.zero; } }
 
 		public static bool GetKey( KeyCode key )
 		{
@@ -119,7 +119,6 @@ namespace UnityEngine
 				mouseThisFrame[i] = false;
 			}
 			axes.Clear();
-			mousePositionValue = Vector3.zero;
 		}
 	}
 
