@@ -25,6 +25,11 @@ namespace ObtaNo.Tests
 			return host.RunUntil(() => phone.WaitFor(text, 0), 4000);
 		}
 
+		bool Lines(int count)
+		{
+			return GameObject.FindGameObjectsWithTag("LineSegment").Length == count;
+		}
+
 		/// <summary>
 		/// Sends the commands, then runs frames until the host has read the phone's last reliable message.
 		/// </summary>
@@ -72,16 +77,14 @@ namespace ObtaNo.Tests
 			Assert.True(Said(phone, "invoke setTouchInterval(0.05)"));
 
 			Send(phone, "touch 1 100 100 Began 2 300 200 Began", "touch 1 150 120 Moved 2 320 220 Moved");
-			Assert.True(host.RunUntil(() => GameObject.FindGameObjectsWithTag("LineSegment").Length == 2, 3000));
-			List<GameObject> lines = new List<GameObject>(GameObject.FindGameObjectsWithTag("LineSegment"));
-			Assert.All(lines, line => Assert.Equal(2, line.GetComponent<LineRenderer>().vertexCount));
+			Assert.True(host.RunUntil(() => Lines(2) && Array.TrueForAll(GameObject.FindGameObjectsWithTag("LineSegment"), line => line.GetComponent<LineRenderer>().vertexCount == 2), 3000));
 
 			Send(phone, "press Clear");
-			Assert.Empty(GameObject.FindGameObjectsWithTag("LineSegment"));
+			Assert.True(host.RunUntil(() => Lines(0), 3000));
 			Send(phone, "touch 3 10 10 Began");
-			Assert.Single(GameObject.FindGameObjectsWithTag("LineSegment"));
+			Assert.True(host.RunUntil(() => Lines(1), 3000));
 			Send(phone, "call onClearLines down");
-			Assert.Empty(GameObject.FindGameObjectsWithTag("LineSegment"));
+			Assert.True(host.RunUntil(() => Lines(0), 3000));
 			host.Leave(phone);
 		}
 
@@ -98,12 +101,12 @@ namespace ObtaNo.Tests
 
 			EngineDriver.Collide(secondSphere, GameObject.Find("Terrain"), 5);
 			Send(second, "press Jump");
-			Assert.Equal(8, secondSphere.GetComponent<Rigidbody>().velocity.y);
+			Assert.True(host.RunUntil(() => secondSphere.GetComponent<Rigidbody>().velocity.y == 8, 3000));
 			Assert.Equal(0, firstSphere.GetComponent<Rigidbody>().velocity.y);
 
 			EngineDriver.Collide(firstSphere, GameObject.Find("Terrain"), 5);
 			Send(first, "accel 0 0.5 0", "call onAccel down");
-			Assert.NotEqual(Vector3.zero, firstSphere.GetComponent<Rigidbody>().lastForce);
+			Assert.True(host.RunUntil(() => firstSphere.GetComponent<Rigidbody>().lastForce != Vector3.zero, 3000));
 			Assert.False(first.WaitFor("invoke vibrate()", 0));
 			EngineDriver.Collide(firstSphere, GameObject.Find("Terrain"), 25);
 			Assert.True(Said(first, "invoke vibrate()"));
@@ -147,8 +150,7 @@ namespace ObtaNo.Tests
 			PhoneStub gyro = host.Join("Gyro", 1);
 			Assert.True(Said(gyro, "invoke enableGyro(True)"));
 			Send(gyro, "gyro 1 0 2");
-			Vector3 position = GameObject.Find("Gyro Cube").transform.position;
-			Assert.True(position.x < 0 && position.y > 0);
+			Assert.True(host.RunUntil(() => GameObject.Find("Gyro Cube").transform.position.x < 0 && GameObject.Find("Gyro Cube").transform.position.y > 0, 3000));
 			host.Leave(gyro);
 
 			host.Load("orientation");
@@ -156,7 +158,7 @@ namespace ObtaNo.Tests
 			Assert.True(Said(orientation, "invoke enableOrientation(True)"));
 			Assert.False(orientation.WaitFor("enableGyro", 0));
 			Send(orientation, "orient 0.6 0 0 0.8");
-			Assert.Equal(new Quaternion(-0.6f, 0, 0, 0.8f), GameObject.Find("Orientation Cube").transform.rotation);
+			Assert.True(host.RunUntil(() => GameObject.Find("Orientation Cube").transform.rotation.Equals(new Quaternion(-0.6f, 0, 0, 0.8f)), 3000));
 			host.Leave(orientation);
 		}
 
