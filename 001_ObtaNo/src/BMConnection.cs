@@ -208,7 +208,8 @@ public class BMConnection : MonoBehaviour
 	{
 		// A second BMConnection, such as one in a later scene loaded while the first survives
 		// through DontDestroyOnLoad, destroys itself before it touches any shared static state.
-		if( instance != null )
+		// getInstance, called by another script's earlier Awake, may already have found this one.
+		if( instance != null && instance != this )
 		{
 			DestroyImmediate( gameObject ); // kill this other one!
 			return;
@@ -256,7 +257,7 @@ public class BMConnection : MonoBehaviour
 
 		// The local device, channel, registry lookup and device manager are created only once per
 		// process, because the flag is static. A later Setup, for example after Reconnect, only
-		// rebuilds the connection.
+		// rebuilds the connection and hands it the local device.
 		if( !brassInitialized )
 		{
 			brassInitialized = true;
@@ -298,6 +299,10 @@ public class BMConnection : MonoBehaviour
                 logger.Error( "Failed to get policy file " + SocketDiscoveryService.RegistryServiceAddress.address );
                 BMNotification.Show( "Failed to get policy from Registry", BMNotificationType.ERROR );
             }
+		}
+		else
+		{
+			connection.SetLocalDevice( unityDevice );
 		}
 
 	}

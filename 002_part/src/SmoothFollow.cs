@@ -39,8 +39,8 @@ public class SmoothFollow : MonoBehaviour
 	
 	public virtual void Start()
 	{
-        // Assumes target is assigned at start; a null target throws here, even though LateUpdate
-        // checks for it.
+        // Early out if we don't have a target, as LateUpdate does
+        if (!target) return;
         lastRot = (target.position - transform.position).normalized;
 	}
 

@@ -49,6 +49,13 @@ public class BMPaint : MonoBehaviour
 		lastTouchInterval = Time.time;
 	}	
 	
+	void OnDestroy()
+	{
+		BMConnection.getInstance().BMStatusChange -= OnStatusChange;
+		BMConnection.getInstance().DeviceStateChange -= OnDeviceStateChange;
+		if (touchDevice != null) touchDevice.TouchChanged -= OnTouchChanged;
+	}
+	
 	void Update()
 	{
 		// Advances the timestamp no more often than every checkTouchInterval seconds.
@@ -141,6 +148,7 @@ public class BMPaint : MonoBehaviour
 
 	private void OnMouseDown()
 	{
+		lineTouchInfo = new LineTouchInfo();
 		LineSegmentNew(lineTouchInfo, MouseToWorldPoint());
 	}
 
@@ -188,6 +196,8 @@ public class BMPaint : MonoBehaviour
 		if (lineTouchInfo != null)
 		{
 			LineSegmentEnd(lineTouchInfo);
+			// A later touch with the same ID starts a new line.
+			ActiveTouches.Remove(touchState.touchID);
 		}
 	}
 

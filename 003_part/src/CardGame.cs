@@ -14,6 +14,11 @@ public class CardGame : MonoBehaviour {
 		BMConnection.getInstance().MessageHandler = this;
 	}
 	
+	void OnDestroy()
+	{
+		BMControlScheme.Instance.OnDeviceLayoutCreated -= HandleBMControlSchemeInstanceOnDeviceLayoutCreated;
+	}
+	
 	void HandleBMControlSchemeInstanceOnDeviceLayoutCreated(BMDevice device, BMControlLayout layout)
 	{
 		Debug.Log("Layout created for device");
@@ -50,8 +55,8 @@ public class CardGame : MonoBehaviour {
 	
 	public void onAccel(string state)
 	{
-		// Reads the layout of ControllerDevice rather than the device that sent the message.
-		BMControlLayout l = BMControlScheme.Instance.GetLayoutForDevice(BMConnection.ControllerDevice);		
+		BMDevice d = MessageChannel.CurrentDevice;
+		BMControlLayout l = BMControlScheme.Instance.GetLayoutForDevice(d);		
 		BMDisplayObject o = l.GetDisplayObject("Jump");
 		
 		Debug.Log("got the accel button " + state);
@@ -59,7 +64,7 @@ public class CardGame : MonoBehaviour {
 		if(state == "up")
 		{
 			o.hidden = !o.hidden;
-			BMConnection.getInstance().UpdateControlScheme(BMConnection.ControllerDevice);
+			BMConnection.getInstance().UpdateControlScheme(d);
 		}
 	}
 }

@@ -15,6 +15,11 @@ public class ControlSchemeTest : MonoBehaviour
 		BMConnection.getInstance().MessageHandler = this;
 	}
 	
+	void OnDestroy()
+	{
+		BMControlScheme.Instance.OnDeviceLayoutCreated -= HandleBMControlSchemeInstanceOnDeviceLayoutCreated;
+	}
+	
 	void HandleBMControlSchemeInstanceOnDeviceLayoutCreated(BMDevice device, BMControlLayout layout)
 	{
 		Debug.Log("Layout created for device");

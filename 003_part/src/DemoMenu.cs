@@ -31,6 +31,10 @@ public class DemoMenu : MonoBehaviour {
         BMConnection.getInstance().MessageHandler = this;              
         BMConnection.getInstance().DeviceStateChange += new DeviceConnectionStateEvent(OnDeviceStateChange);  
 	}
+	
+	void OnDestroy () {
+        BMConnection.getInstance().DeviceStateChange -= OnDeviceStateChange;
+	}
 
     private void ButtonPressOne()
     {

@@ -43,7 +43,7 @@ public class FingerScript : MonoBehaviour {
             {
                 if (Owner.isThumb)
                 {
-                    if (mrBend < 80.0f) mrBend += 1.0f;
+                    if (mrBend < lrMaxBend) mrBend += 1.0f;
                 }
                 else
                     mrBend *= 0.9f;

@@ -29,7 +29,13 @@ public class GameManagerScript : MonoBehaviour {
     float mrFadeTimer = 3.0f;
     void Awake()
     {
+        // A reload (F10) starts a new round with an empty cup.
         mbFreezeTime = false;
+        mbTeaBagAdded = false;
+        mbEnoughWaterInCup = false;
+        mnMilkRatio = 0;
+        mnSugarInCup = 0;
+        TeaTrayScript.mbGameover = false;
     }
     // Use this for initialization
     void Start ()

@@ -7,6 +7,11 @@ public class Gyroscope : MonoBehaviour {
         BMConnection.getInstance().CapabilitiesReceived += OnCaps;
 	}      
     
+	void OnDestroy()
+	{
+        BMConnection.getInstance().CapabilitiesReceived -= OnCaps;
+	}
+    
     void OnCaps(BMDevice device)
     {
         // Enables the gyroscope only on devices that report it.

@@ -25,6 +25,12 @@ public class ObtaNoIntegration : MonoBehaviour
         BMConnection.getInstance().DeviceStateChange += OnDeviceStateChange;
     }
 
+    void OnDestroy()
+    {
+        BMConnection.getInstance().BMStatusChange -= OnStatusChange;
+        BMConnection.getInstance().DeviceStateChange -= OnDeviceStateChange;
+    }
+
     private int mnConnect;
 
     // Update is called once per frame

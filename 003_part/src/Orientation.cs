@@ -7,6 +7,11 @@ public class Orientation : MonoBehaviour {
         BMConnection.getInstance().CapabilitiesReceived += OnCaps;
 	}      
     
+	void OnDestroy()
+	{
+        BMConnection.getInstance().CapabilitiesReceived -= OnCaps;
+	}
+    
     void OnCaps(BMDevice device)
     {
         // Enables orientation only on devices that report it.

@@ -49,6 +49,11 @@ public class PlayerScript : MonoBehaviour {
 		BMControlScheme.Instance.OnDeviceLayoutCreated +=  HandleBMControlSchemeInstanceOnDeviceLayoutCreated;
 	}
 	
+	void OnDestroy () {
+		if (BMControlScheme.Instance == null)return;
+		BMControlScheme.Instance.OnDeviceLayoutCreated -=  HandleBMControlSchemeInstanceOnDeviceLayoutCreated;
+	}
+	
 	// Update is called once per frame
 	void Update () {
 	

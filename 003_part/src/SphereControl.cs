@@ -59,9 +59,8 @@ public class SphereControl : MonoBehaviour {
 				
 				if (smallRect.Contains(labelPos))
 				{     
-					// For z below 599 the clamp gives 1, so the offset is 50; from z of 600 on, it
-					// is 20.
-					float offset = 20 + (Mathf.Clamp01(600 - labelPos.z) / 600) * 30;
+					// The offset shrinks with distance, from 50 at z of 0 to 20 from z of 600 on.
+					float offset = 20 + Mathf.Clamp01((600 - labelPos.z) / 600) * 30;
 					string deviceText = device == null ? "Waiting for Device" : device.GetDeviceName();
 					// GUI y runs downward and screen y upward, hence height minus y. Subtracting
 					// 40 centres the 80-wide label.

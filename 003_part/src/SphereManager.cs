@@ -31,6 +31,12 @@ public class SphereManager : MonoBehaviour
         BMConnection.getInstance().DeviceStateChange += new DeviceConnectionStateEvent(OnDeviceStateChange);  
     }
     
+    private void OnDestroy()
+    {
+        BMConnection.getInstance().BMStatusChange -= OnStatusChange;
+        BMConnection.getInstance().DeviceStateChange -= OnDeviceStateChange;
+    }
+    
     
     public void OnStatusChange(BMStatusEvent status, TouchDevice device)
     {
@@ -63,7 +69,7 @@ public class SphereManager : MonoBehaviour
         {
             BMConnection.getInstance().showLog =!BMConnection.getInstance().showLog;
         }
-        if (Input.GetKeyUp(KeyCode.T))
+        if (Input.GetKeyUp(KeyCode.T) && left.device != null)
         {
             left.device.MessageHandler.Call(left.device, "setReliabilityForTouch", new object[]{1,1} );
         }

@@ -11,7 +11,7 @@ public class TeaTrayScript : MonoBehaviour {
 	float mrServeTime = 0;
 	
 	/// <summary>
-	/// Static, so it stays set across tray instances and scene reloads until something resets it.
+	/// Static, so it stays set across tray instances until GameManagerScript starts a new round.
 	/// </summary>
 	public static bool mbGameover = false ;
 	

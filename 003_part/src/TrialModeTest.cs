@@ -9,6 +9,10 @@ public class TrialModeTest : MonoBehaviour {
         BMConnection.getInstance().TrialModeChange += OnTrialModeChange;
     }
 
+    void OnDestroy() {
+        BMConnection.getInstance().TrialModeChange -= OnTrialModeChange;
+    }
+
     private void OnTrialModeChange(TouchDevice device) {
         Debug.Log(device.GetDeviceName() + " is now " + device.TrialMode);
     }

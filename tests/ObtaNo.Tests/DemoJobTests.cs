@@ -83,6 +83,8 @@ namespace ObtaNo.Tests
 			Assert.True(host.RunUntil(() => Lines(0), 3000));
 			Send(phone, "touch 3 10 10 Began");
 			Assert.True(host.RunUntil(() => Lines(1), 3000));
+			Send(phone, "touch 3 10 10 Ended", "touch 3 40 40 Began");
+			Assert.True(host.RunUntil(() => Lines(2), 3000));
 			Send(phone, "call onClearLines down");
 			Assert.True(host.RunUntil(() => Lines(0), 3000));
 			host.Leave(phone);
@@ -92,6 +94,9 @@ namespace ObtaNo.Tests
 		public void TwoPhonesDriveTheirOwnSpheres()
 		{
 			host.Load("spheres");
+			EngineDriver.PressKey(KeyCode.T);
+			EngineDriver.RunFrames(3);
+			Assert.DoesNotContain(EngineDriver.Log, l => l.StartsWith("Exception:"));
 			PhoneStub first = host.Join("First");
 			PhoneStub second = host.Join("Second");
 			GameObject firstSphere = GameObject.Find("Player 1");
@@ -129,6 +134,7 @@ namespace ObtaNo.Tests
 		public void TrialModeIsShownPerDeviceAndLogged()
 		{
 			host.Load("trial");
+			host.Load("trial");
 			PhoneStub phone = host.Join("Tester");
 			Assert.True(host.RunUntil(() => host.Drawn("Tester is Normal")));
 			Send(phone, "trial start");
@@ -154,12 +160,18 @@ namespace ObtaNo.Tests
 			host.Leave(gyro);
 
 			host.Load("orientation");
-			PhoneStub orientation = host.Join("Turner", 2);
+			PhoneStub orientation = host.Join("Turner", 3);
 			Assert.True(Said(orientation, "invoke enableOrientation(True)"));
 			Assert.False(orientation.WaitFor("enableGyro", 0));
 			Send(orientation, "orient 0.6 0 0 0.8");
 			Assert.True(host.RunUntil(() => GameObject.Find("Orientation Cube").transform.rotation.Equals(new Quaternion(-0.6f, 0, 0, 0.8f)), 3000));
 			host.Leave(orientation);
+
+			host.Load("gyro");
+			PhoneStub both = host.Join("Both", 3);
+			Assert.True(Said(both, "invoke enableGyro(True)"));
+			Assert.False(both.WaitFor("enableOrientation", 0));
+			host.Leave(both);
 		}
 
 		[Fact]

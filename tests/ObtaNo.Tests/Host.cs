@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Threading;
 using ObtaNo.Devices;
 using ObtaNo.Discovery;
@@ -92,7 +91,7 @@ namespace ObtaNo.Tests
 		}
 
 		/// <summary>
-		/// Loads a scene for the next test: the SDK object stays, the last scene's listeners and log lines go.
+		/// Loads a scene for the next test: the SDK object stays, the last scene's log lines go.
 		/// </summary>
 		public void Load(string scene)
 		{
@@ -100,11 +99,6 @@ namespace ObtaNo.Tests
 			phones.ForEach(phone => phone.Dispose());
 			phones.Clear();
 			RunUntil(() => BMConnection.ControllerDevices.Count == 0, 3000);
-			foreach (string name in new[] { "DeviceStateChange", "BMStatusChange", "ServerError", "TrialModeChange", "CapabilitiesReceived" })
-			{
-				typeof(BMConnection).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Connection, null);
-			}
-			typeof(BMControlScheme).GetField("OnDeviceLayoutCreated", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(BMControlScheme.Instance, null);
 			Connection.MessageHandler = null;
 			EngineDriver.SceneBuilder = (index, level) => Player.Scenes.Build(scene);
 			Application.LoadLevel(scene);

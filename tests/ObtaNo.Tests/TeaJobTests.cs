@@ -61,7 +61,13 @@ namespace ObtaNo.Tests
 				EngineDriver.RunFrame();
 			}
 			Assert.Contains(EngineDriver.Log, l => l.Contains("YOU HAVE SUCCESFULLY OVERCOME ADVERSITY"));
+
+			EngineDriver.PressKey(KeyCode.F10);
+			EngineDriver.RunFrames(3);
+			Assert.True(host.Drawn("-ADD TEA BAG"));
+			Assert.False(TeaTrayScript.mbGameover);
 			host.Leave(phone);
+			Assert.DoesNotContain(EngineDriver.Log, l => l.StartsWith("Exception:"));
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Threading;
 using ObtaNo;
 using ObtaNo.Devices;
 using ObtaNo.IO;
@@ -137,6 +138,35 @@ namespace ObtaNo.Tests
 
 			Assert.Equal(3, read);
 			Assert.Equal(8f, device.acceleration.x);
+		}
+
+		class SlowListener : ISocketListener
+		{
+			public int Packets;
+			public void ProcessPacket(Packet packet) { Packets++; Thread.Sleep(300); }
+			public void SocketConnected(BMSocket socket, bool connected) {}
+			public void SocketFailed(BMSocketException e) {}
+		}
+
+		[Fact]
+		public void DisposeWhilePacketsWaitEndsTheSocketQuietly()
+		{
+			UnreliableSocket socket = new UnreliableSocket();
+			SlowListener listener = new SlowListener();
+			socket.AddListener(listener);
+			socket.BindSocket();
+			socket.BeginWaitingForData();
+			UnreliableSocket sender = new UnreliableSocket();
+			for (int i = 0; i < 2; i++)
+			{
+				sender.SendOnSocket(Packet.CreatePacket(PacketType.DATA, new AccelerationState(i, 0, 0)), new BMAddress(IPAddress.Loopback, socket.LocalPort, 0));
+			}
+			Assert.True(SpinWait.SpinUntil(() => listener.Packets == 1, 3000));
+			Thread.Sleep(100);
+			socket.Dispose();
+			sender.Dispose();
+			Thread.Sleep(500);
+			Assert.Equal(1, listener.Packets);
 		}
 	}
 }

@@ -146,7 +146,7 @@ namespace ObtaNo.IO
 			socket.SetSocketOption(SocketOptionLevel.Socket,
 								   SocketOptionName.SendTimeout, 5);
 			LingerOption opt = new LingerOption(false, 0);
-			socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.DontLinger, opt);
+			socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, opt);
 
 			StartQueueReaders();
 		}
@@ -247,10 +247,10 @@ namespace ObtaNo.IO
 		public virtual void Dispose()
 		{
 			closing = true;
-			if (listeners != null)
+			// Cleared under its lock and kept, since the receive thread may still dispatch queued packets.
+			lock(listeners.SyncRoot)
 			{
 				listeners.Clear();
-				listeners = null;
 			}
 			lock(receiveQueue)
 			{

@@ -16,8 +16,7 @@ namespace ObtaNo.IO
         private static Dictionary<string, string> encodingToType;
 
         /// <summary>
-        /// Counter for the RegisterType overload without an explicit ID. It starts at 0, which
-        /// clashes with the fixed IDs, and Add throws on a duplicate ID.
+        /// Counter for the RegisterType overload without an explicit ID; it skips the IDs in use.
         /// </summary>
         private static short counter = 0;
 
@@ -114,6 +113,7 @@ namespace ObtaNo.IO
 
         public static short RegisterType(Type t)
         {
+            while (idToType.ContainsKey(counter)) counter++;
             short id = counter++;
             typeToId.Add(t, id);
             idToType.Add(id, t);

@@ -184,8 +184,13 @@ namespace ObtaNo.IO
 			else
 			{
 				// If there is no socket for that level of reliability, just send
-				// it as unreliable and hope for the best =]
-				sockets[ConnectionReliability.UNRELIABLE].Send(packet, address);
+				// it as unreliable and hope for the best =]; without an unreliable
+				// socket (the default constructor makes none), send it reliably.
+				if (!sockets.TryGetValue(ConnectionReliability.UNRELIABLE, out socket))
+				{
+					socket = sockets[ConnectionReliability.RELIABLE_ORDERED];
+				}
+				socket.Send(packet, address);
 			}
 		}
 

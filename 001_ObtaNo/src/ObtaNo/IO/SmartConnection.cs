@@ -18,9 +18,9 @@ namespace ObtaNo.IO
 		private static ILogger log = LoggerFactory.GetLogger("SmartConnection");
 
 		/// <summary>
-		/// The host's own device, kept for every connection of the process.
+		/// The host's own device.
 		/// </summary>
-		private static BMDevice localDevice;
+		private BMDevice localDevice;
 
 		public event DeviceConnectionStateEvent DeviceStateChange;
 		public event ServerErrorEvent ServerError;
@@ -57,10 +57,6 @@ namespace ObtaNo.IO
 			{
 				log.Error("Could not open the shared socket: {0}", e.Message);
 				return false;
-			}
-			if (localDevice != null)
-			{
-				((AbstractDevice)localDevice).Connection = this;
 			}
 			return true;
 		}

@@ -77,6 +77,7 @@ namespace ObtaNo.IO
 			catch (SocketException se)
 			{
 				log.Error("Unreliable socket FAILURE: " + se);
+				if (!closing) BeginWaitingForData();
 				return;
 			}
 			catch (SecurityException)

@@ -25,7 +25,7 @@ namespace ObtaNo.Util
             this.previousActions = new List<System.Action>();
         }
 
-        protected static BMMessengerService _instance = null;
+        protected static BMMessengerService _instance = new BMMessengerService();
 
         public static BMMessengerService Instance
         {
