@@ -1,4 +1,4 @@
-// Example player: the demo scenes of 002_part and 003_part.
+// Example player: the demo scenes of easyMove, SmoothFollow and the demo games.
 using ObtaNo;
 using UnityEngine;
 
