@@ -9,7 +9,7 @@ using Xunit;
 namespace ObtaNo.Tests
 {
 	/// <summary>
-	/// Jobs 3, 13 and 14 (control layouts on the phone) and job 8 (the host's own UI).
+	/// Control layouts on the phone, and the host's own UI.
 	/// </summary>
 	[Collection("host")]
 	public class LayoutAndUiTests

@@ -13,14 +13,14 @@ using Xunit;
 namespace ObtaNo.Tests
 {
 	/// <summary>
-	/// Jobs 1, 2, 4, 5, 6, 7 and 9: the host with the registry and phones.
+	/// The host with the registry and phones.
 	/// </summary>
 	[Collection("host")]
-	public class HostJobTests
+	public class HostTests
 	{
 		private Host host;
 
-		public HostJobTests(Host host)
+		public HostTests(Host host)
 		{
 			this.host = host;
 			host.Load("sdk");

@@ -8,14 +8,14 @@ using Xunit;
 namespace ObtaNo.Tests
 {
 	/// <summary>
-	/// Jobs 10, 11, 12, 15, 16 and 17: the demo games driven by phones.
+	/// The demo games driven by phones.
 	/// </summary>
 	[Collection("host")]
-	public class DemoJobTests
+	public class DemoGameTests
 	{
 		private Host host;
 
-		public DemoJobTests(Host host)
+		public DemoGameTests(Host host)
 		{
 			this.host = host;
 		}

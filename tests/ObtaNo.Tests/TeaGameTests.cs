@@ -7,14 +7,14 @@ using Xunit;
 namespace ObtaNo.Tests
 {
 	/// <summary>
-	/// Job 18: the tea game, with a phone as the player.
+	/// The tea game, with a phone as the player.
 	/// </summary>
 	[Collection("host")]
-	public class TeaJobTests
+	public class TeaGameTests
 	{
 		private Host host;
 
-		public TeaJobTests(Host host)
+		public TeaGameTests(Host host)
 		{
 			this.host = host;
 		}
