@@ -49,27 +49,25 @@ namespace ObtaNo.IO
 
             // These IDs are the wire format and must match what the phones use. Changing or
             // reusing one breaks decoding.
-            RegisterType(new Packet().GetType(), 0);
-            RegisterType(new BMAddress().GetType(), 1);
-            RegisterType(new BMAddressList().GetType(), 2);
-            RegisterType(new BMParameter().GetType(), 3);
-            RegisterType(new BMInvoke().GetType(), 4);
-            RegisterType(new AccelerationState().GetType(), 5);
-            RegisterType(new TouchSet().GetType(), 6);
-            RegisterType(new iPhone().GetType(), 7);
-            // Building a UnityDevice here runs its Init, including channel creation, while this
-            // static constructor is still running.
-            RegisterType(new UnityDevice("", "").GetType(), 8);
-            RegisterType(new AckPacket().GetType(), 9);
-            RegisterType(new Android().GetType(), 10);
-            RegisterType(new PingMessage().GetType(), 11);
-            RegisterType(new StringLiteral().GetType(), 12);
-            RegisterType(new BMShake().GetType(), 13);
-            RegisterType(new BMByteChunk().GetType(), 14);
-            RegisterType(new PalmDevice().GetType(), 16);
-            RegisterType(new BMRegistryInfo().GetType(), 19);
-            RegisterType(new GyroState().GetType(), 22); 
-            RegisterType(new OrientationState().GetType(), 23); 
+            RegisterType(typeof(Packet), 0);
+            RegisterType(typeof(BMAddress), 1);
+            RegisterType(typeof(BMAddressList), 2);
+            RegisterType(typeof(BMParameter), 3);
+            RegisterType(typeof(BMInvoke), 4);
+            RegisterType(typeof(AccelerationState), 5);
+            RegisterType(typeof(TouchSet), 6);
+            RegisterType(typeof(iPhone), 7);
+            RegisterType(typeof(UnityDevice), 8);
+            RegisterType(typeof(AckPacket), 9);
+            RegisterType(typeof(Android), 10);
+            RegisterType(typeof(PingMessage), 11);
+            RegisterType(typeof(StringLiteral), 12);
+            RegisterType(typeof(BMShake), 13);
+            RegisterType(typeof(BMByteChunk), 14);
+            RegisterType(typeof(PalmDevice), 16);
+            RegisterType(typeof(BMRegistryInfo), 19);
+            RegisterType(typeof(GyroState), 22); 
+            RegisterType(typeof(OrientationState), 23); 
         }
 
         #endregion
