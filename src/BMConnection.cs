@@ -85,9 +85,9 @@ public class BMConnection : MonoBehaviour
 	
   	public static List<TouchDevice> ControllerDevices = new List<TouchDevice>();
   	
-  	private Vector2 scrollP = Vector2.zero;
+  	private Vector2 logScrollPosition = Vector2.zero;
   	public bool showLog = false;
-  	private string outD = "";
+  	private string logOutput = "";
 
 	/// <summary>
 	/// Internal Error Display Variables
@@ -330,9 +330,9 @@ public class BMConnection : MonoBehaviour
 	/// </summary>
 	protected IEnumerator Start()
 	{
-		ObtaNoAuthenticationModule bmt = GetComponent<ObtaNoAuthenticationModule>();
+		ObtaNoAuthenticationModule authentication = GetComponent<ObtaNoAuthenticationModule>();
 		// Without an app ID, Setup never runs, so no connection or discovery starts.
-		if( bmt.appID == "" )
+		if( authentication.appID == "" )
 		{
 			logger.Error( "No authentication data found for ObtaNo.  Please complete the registration form on the ObtaNo prefab." );
 			yield break;
@@ -347,7 +347,7 @@ public class BMConnection : MonoBehaviour
 		BMPopupNotification.disconnectIcon = disconnectIcon;
 		BMPopupNotification.connectIcon = connectIcon;
     	
-		SettingsManager.UID = bmt.appID;
+		SettingsManager.UID = authentication.appID;
 		SettingsManager.isSeriouslyFunControlled = true;
 		SettingsManager.WRITE_BUFFER_SIZE = 1024;
 		
@@ -622,11 +622,11 @@ public class BMConnection : MonoBehaviour
 	{
 		if( logger is InGameLogger )
 		{
-			outD = (logger as InGameLogger).Output;
+			logOutput = (logger as InGameLogger).Output;
 		}
 		GUI.Box( new Rect( 300, 25, 500, Screen.height - 60 ), "Log Output" );
-		scrollP = GUI.BeginScrollView( new Rect( 301, 50, 499, Screen.height - 101 ), scrollP, new Rect( 0, 0, 500, 5000000 ) );
-		outD = GUI.TextArea( new Rect( 10, 20, 490, 5000000 ), outD );
+		logScrollPosition = GUI.BeginScrollView( new Rect( 301, 50, 499, Screen.height - 101 ), logScrollPosition, new Rect( 0, 0, 500, 5000000 ) );
+		logOutput = GUI.TextArea( new Rect( 10, 20, 490, 5000000 ), logOutput );
 		GUI.EndScrollView();
 	}
 	
@@ -910,7 +910,7 @@ public class BMConnection : MonoBehaviour
 		// HasCapabilities first.
 		var capabilities = this.capabilities[ device ];
 		// Each BMCapability value is a bit index. For example, feature 3 tests bit mask 8.
-		return (capabilities & ((int)1 << (int)feature)) != 0;
+		return (capabilities & (1 << (int)feature)) != 0;
 	}
 	
 	/// <summary>

@@ -13,7 +13,7 @@ public class BMSlotDisplay:MonoBehaviour
 
 		// Slots cycle through the 15 colours. Slot 1 takes the first one, and slot 16 wraps back
 		// to it.
-		int index = (Mathf.Max(1,slotId)-1) % 15;
+		int index = (Mathf.Max(1,slotId)-1) % colors.Length;
 
 		return UIntToColor( colors[index] );
 	}
@@ -26,9 +26,9 @@ public class BMSlotDisplay:MonoBehaviour
 	private static Color UIntToColor(uint color)
 	{
 		// For example, 0xFF6600 gives r 1, g 0.4, b 0.
-		var r = (float)((color & 0x00FF0000) >> 16)/255f;
-		var g = (float)((color & 0x0000FF00) >> 8 )/255f;
-		var b = (float)((color & 0x000000FF) >> 0 )/255f;
+		var r = ((color & 0x00FF0000) >> 16)/255f;
+		var g = ((color & 0x0000FF00) >> 8 )/255f;
+		var b = ((color & 0x000000FF) >> 0 )/255f;
 
 		return new Color(r,g,b,1);
 	}

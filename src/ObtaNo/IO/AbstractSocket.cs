@@ -42,7 +42,7 @@ namespace ObtaNo.IO
 		/// <summary>
 		/// Byte buffer for storing/converting data when sending | receiving
 		/// </summary>
-		protected byte[] receiveBuffer = new byte[ObtaNo.IO.AbstractSocket.RECEIVE_BUFFER_SIZE];
+		protected byte[] receiveBuffer = new byte[RECEIVE_BUFFER_SIZE];
 
 		/// <summary>
 		/// Indicates whether or not this BMSocket is connected

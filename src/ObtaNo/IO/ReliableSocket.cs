@@ -44,19 +44,17 @@ namespace ObtaNo.IO
 		/// <returns>True if connection was fine, false otherwise</returns>
 		public override bool ConnectSocket(BMAddress address)
 		{
-			bool connect = true;
 			try
 			{
 				remoteAddress = address;
 				socket.BeginConnect(address.ReliableEndPoint, HandleConnect, null);
-				return connect;
+				return true;
 			}
 			catch (SocketException se)
 			{
 				log.Error("Problem Connecting Reliable Socket (" + se.ErrorCode + ") - " + se.Message);
-				connect = false;
 			}
-			return connect;
+			return false;
 		}
 
 		/// <summary>
