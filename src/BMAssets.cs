@@ -12,7 +12,7 @@ public class BMAssets : MonoBehaviour
 	public Texture2D closeButton;
 	public Texture2D errorBackground;
 	public Texture2D infoBackground;
-	private GUIStyle deviceCountStyle;
+	private GUIStyle messageStyle;
 
 
 	public BMAssets ()
@@ -32,12 +32,12 @@ public class BMAssets : MonoBehaviour
 
         // A white, centred, word-wrapped style using the assigned font. It becomes the error box's
         // message style.
-        deviceCountStyle = new GUIStyle();
-        deviceCountStyle.alignment = TextAnchor.MiddleCenter;
-        deviceCountStyle.font = font;
-        deviceCountStyle.normal.textColor = new Color(1, 1, 1, 1);
-        deviceCountStyle.wordWrap = true;
-        BMErrorBox.style = this.deviceCountStyle;
+        messageStyle = new GUIStyle();
+        messageStyle.alignment = TextAnchor.MiddleCenter;
+        messageStyle.font = font;
+        messageStyle.normal.textColor = new Color(1, 1, 1, 1);
+        messageStyle.wordWrap = true;
+        BMErrorBox.style = this.messageStyle;
 
  
 	}

@@ -160,12 +160,12 @@ public class BMErrorBox:MonoBehaviour
 		if(alpha == 0f && bgAlpha == 0f){ return; }
 
 		// Scale runs from 0.9 to 1.0 as alpha rises. For example, alpha 0.5 gives 0.95.
-		float _s = alpha * .1f + .9f;
+		float scale = alpha * .1f + .9f;
 
 		// Draw Surrounding BG
 		GUI.color = new Color(1, 1, 1, bgAlpha);
 		GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), FullScreenBG);
-		GUIUtility.ScaleAroundPivot( new Vector2(_s,_s), new Vector2(Screen.width*.5f,Screen.height*.5f) );
+		GUIUtility.ScaleAroundPivot( new Vector2(scale,scale), new Vector2(Screen.width*.5f,Screen.height*.5f) );
 	
 		GUI.depth = -1001;
 		GUI.color = new Color(1, 1, 1, alpha);

@@ -159,12 +159,12 @@ public class BMInfoBox:MonoBehaviour
 
 		// The panel grows from 90% to 100% scale as alpha goes from 0 to 1. For example, alpha 0.5
 		// gives 0.95.
-		float _s = alpha * .1f + .9f;
+		float scale = alpha * .1f + .9f;
 
 		// Draw Surrounding BG
 		GUI.color = new Color(1, 1, 1, bgAlpha);
 		GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), FullScreenBG);
-		GUIUtility.ScaleAroundPivot( new Vector2(_s,_s), new Vector2(Screen.width*.5f,Screen.height*.5f) );
+		GUIUtility.ScaleAroundPivot( new Vector2(scale,scale), new Vector2(Screen.width*.5f,Screen.height*.5f) );
 	
 		GUI.depth = -1001;
 		GUI.color = new Color(1, 1, 1, alpha);

@@ -128,12 +128,12 @@ public class BMPopupNotification: UnityEngine.MonoBehaviour {
 		UnityEngine.GameObject obj = new UnityEngine.GameObject();
 		// BMConnection.getInstance() must already exist, because popups are parented under it.
 		obj.transform.parent = BMConnection.getInstance().transform;
-		BMPopupNotification bmpn = obj.AddComponent<BMPopupNotification>();
+		BMPopupNotification notification = obj.AddComponent<BMPopupNotification>();
 
 		// Added before ShowNotification so that UpdatePosition finds its index.
-		notifications.Add(bmpn);
+		notifications.Add(notification);
 
-		bmpn.ShowNotification (msg,type);
+		notification.ShowNotification (msg,type);
 
 	}
 

@@ -30,7 +30,7 @@ namespace ObtaNo.IO
 	/// </summary>
 	public abstract class NetChannel:System.IDisposable
 	{
-		public static BMMessengerService ums;
+		public static BMMessengerService messengerService;
 
 		private static ILogger log = LoggerFactory.GetLogger ("BMNetChannel");
 		public ConnectionState connectionState = ConnectionState.NOT_CONNECTED;
@@ -81,9 +81,9 @@ namespace ObtaNo.IO
 					remoteSequence = packet.Sequence;
 
 					// When thread safe, reading is posted to the messenger service instead of
-					// running on the receiving thread, so ums must be set first.
+					// running on the receiving thread, so messengerService must be set first.
 					if (ThreadSafe) {
-						ums.PostAction (delegate() {
+						messengerService.PostAction (delegate() {
 							ReadPacket (packet);
 						});
 					} else {

@@ -20,7 +20,7 @@ namespace ObtaNo.Util
 
         protected BMMessengerService()
         {
-            IO.NetChannel.ums = this;
+            IO.NetChannel.messengerService = this;
             this.pendingActions = new List<System.Action>();
             this.previousActions = new List<System.Action>();
         }
