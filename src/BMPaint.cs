@@ -16,7 +16,7 @@ public class BMPaint : MonoBehaviour
 	/// <summary>
 	/// Used only for mouse drawing. Touches each get their own entry in ActiveTouches.
 	/// </summary>
-	private LineTouchInfo lineTouchInfo;
+	private LineTouchInfo mouseLineInfo;
 
 	public int distanceFromCamera = 50;
 
@@ -42,7 +42,7 @@ public class BMPaint : MonoBehaviour
 	
 	void Start()
 	{
-		lineTouchInfo = new LineTouchInfo();
+		mouseLineInfo = new LineTouchInfo();
 		BMConnection.getInstance().MessageHandler = this;	
 		BMConnection.getInstance().BMStatusChange += OnStatusChange;
 		BMConnection.getInstance().DeviceStateChange += OnDeviceStateChange;
@@ -86,7 +86,7 @@ public class BMPaint : MonoBehaviour
 				touchDevice.TouchChanged += OnTouchChanged;
 				// The touch interval is sent 2 seconds after connecting, through a coroutine,
 				// rather than right away.
-				StartCoroutine(SetMyTouchInternval(bmDevice));
+				StartCoroutine(SetMyTouchInterval(bmDevice));
 				break;
 			case ConnectionState.DISCONNECTED:
 				touchDevice = null;
@@ -106,7 +106,7 @@ public class BMPaint : MonoBehaviour
 		}
 	}
 	
-	private IEnumerator SetMyTouchInternval(BMDevice device)
+	private IEnumerator SetMyTouchInterval(BMDevice device)
 	{
 		yield return new WaitForSeconds(2);
 		BMConnection.getInstance().SetTouchInterval(device, touchInterval);
@@ -148,18 +148,18 @@ public class BMPaint : MonoBehaviour
 
 	private void OnMouseDown()
 	{
-		lineTouchInfo = new LineTouchInfo();
-		LineSegmentNew(lineTouchInfo, MouseToWorldPoint());
+		mouseLineInfo = new LineTouchInfo();
+		LineSegmentNew(mouseLineInfo, MouseToWorldPoint());
 	}
 
 	private void OnMouseDrag()
 	{
-		LineSegmentAdd( lineTouchInfo, MouseToWorldPoint());
+		LineSegmentAdd( mouseLineInfo, MouseToWorldPoint());
 	}
 
 	private void OnMouseUp()
 	{
-		LineSegmentEnd( lineTouchInfo);
+		LineSegmentEnd( mouseLineInfo);
 	}
 
 	private void OnTouchDown(TouchState touchState)
@@ -188,7 +188,7 @@ public class BMPaint : MonoBehaviour
 		}
 	}
 	
-	private void OnToucheUp(TouchState touchState)
+	private void OnTouchUp(TouchState touchState)
 	{
 		LineTouchInfo lineTouchInfo = null;
 
@@ -205,8 +205,7 @@ public class BMPaint : MonoBehaviour
 	{
 		Vector3 position = Input.mousePosition;
 		position.z = distanceFromCamera;
-		Vector3 worldPosition = Camera.main.ScreenToWorldPoint(position);
-		return worldPosition;
+		return Camera.main.ScreenToWorldPoint(position);
 	}
 
 	private Vector3 TouchToWorldPoint(TouchState touchState)
@@ -217,8 +216,7 @@ public class BMPaint : MonoBehaviour
 		// Here z is the distance in world units, so every point lies on a plane 50 units in front
 		// of the main camera.
 		position.z = distanceFromCamera;
-		Vector3 worldPosition = Camera.main.ScreenToWorldPoint(position);
-		return worldPosition;
+		return Camera.main.ScreenToWorldPoint(position);
 	}
 
 	private void LineSegmentNew(LineTouchInfo lineTouchInfo, Vector3 segmentPosition)
@@ -273,10 +271,10 @@ public class BMPaint : MonoBehaviour
 					case ObtaNo.Devices.TouchPhase.Stationary:
 						break;
 					case ObtaNo.Devices.TouchPhase.Cancelled:
-						OnToucheUp(touchState);
+						OnTouchUp(touchState);
 						break;
 					case ObtaNo.Devices.TouchPhase.Ended:
-						OnToucheUp(touchState);
+						OnTouchUp(touchState);
 						break;
 				}
 			}
@@ -306,10 +304,10 @@ public class BMPaint : MonoBehaviour
 						break;
 					case ObtaNo.Devices.TouchPhase.Cancelled:
 						// A cancelled touch ends its line the same way Ended does.
-						OnToucheUp(touchState);
+						OnTouchUp(touchState);
 						break;
 					case ObtaNo.Devices.TouchPhase.Ended:
-						OnToucheUp(touchState);
+						OnTouchUp(touchState);
 						break;
 				}
 			}

@@ -2,10 +2,10 @@ using UnityEngine;
 using ObtaNo;
 
 public class BMTextField : SelectableElement {
-    public BMTextField(DemoMenu form, string str, Rect sizing)
+    public BMTextField(DemoMenu form, string label, Rect sizing)
     {
         this.form = form;
-        this.label = str;
+        this.label = label;
         this.rect = sizing;
     }
 

@@ -16,8 +16,8 @@ public class CameraScript : MonoBehaviour {
         lTarg += new Vector3(5.0f, 3.0f, -2.0f);
         var diff = lTarg - transform.position;
         diff *= 3.0f;
-        var targQuat = transform.position + (diff * Time.deltaTime);
-        transform.position = targQuat;
+        var lNewPos = transform.position + (diff * Time.deltaTime);
+        transform.position = lNewPos;
         
 	}
 }

@@ -167,12 +167,12 @@ public class GameManagerScript : MonoBehaviour {
         if (maEvents == null) { Debug.Log("Confusion, null events?!"); return; }
         int lnStart = maEvents.Count - 16;
         if (lnStart < 0) lnStart = 0;
-        for (int eeks = 0; eeks < 16; eeks++)
+        for (int lnLine = 0; lnLine < 16; lnLine++)
         {
-            if (eeks + lnStart >= maEvents.Count)
+            if (lnLine + lnStart >= maEvents.Count)
                 continue;
-            Rect lrct = new Rect(32,32+(eeks*24),400,24);
-            GUI.TextField(lrct, maEvents[eeks+lnStart]);
+            Rect lrct = new Rect(32,32+(lnLine*24),400,24);
+            GUI.TextField(lrct, maEvents[lnLine+lnStart]);
         }
         
 
@@ -260,7 +260,7 @@ public class GameManagerScript : MonoBehaviour {
             Rect lArect = new Rect(0, 0, originalWidth, originalHeight);
             GUI.color = new Color(1, 1, 1, mrFadeTimer);
             GUI.DrawTexture(lArect, mLogoTex, ScaleMode.StretchToFill);
-            GUI.color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+            GUI.color = Color.white;
             GUI.matrix = svMat; // restore matrix
         }
 
@@ -291,8 +291,7 @@ public class GameManagerScript : MonoBehaviour {
 
     public GameObject SpawnPlayer()
     {
-        GameObject lSpawnedPlayer = GameObject.Find("ForeArm");
-        return lSpawnedPlayer;
+        return GameObject.Find("ForeArm");
     }
     
 

@@ -88,17 +88,17 @@ public class PlayerScript : MonoBehaviour {
         mName = mName.Replace("@googlemail.co.uk", string.Empty);
 
         char[] lArray = mName.ToCharArray();
-        int lEJunk = -1;
-        for (int lAL = 0; lAL < mName.Length; lAL++)
+        int lAtIndex = -1;
+        for (int lIndex = 0; lIndex < mName.Length; lIndex++)
         {
-            if (lArray[lAL] == '@')
+            if (lArray[lIndex] == '@')
             {
-                lEJunk = lAL;
+                lAtIndex = lIndex;
                 break;
             }
         }
         // With no '@' found, the name is kept whole.
-        if (lEJunk != -1) mName = mName.Remove(lEJunk);
+        if (lAtIndex != -1) mName = mName.Remove(lAtIndex);
 	}
 	
 	public void Cleanup()
@@ -243,8 +243,7 @@ public class PlayerScript : MonoBehaviour {
 	{
 	if (mBMTouchDevice == null)return;
 	if (Camera.current == null) return;
-        Vector3 pos = new Vector3();
-		pos = mOwner.transform.position;
+        Vector3 pos = mOwner.transform.position;
         Vector3 lScreenPos = Camera.current.WorldToScreenPoint(pos);
         // Screen y counts up from the bottom but GUI y counts down from the top, so it is flipped
         // before drawing.

@@ -24,7 +24,7 @@ public class SmoothFollow : MonoBehaviour
     /// Holds the previous frame's travel direction, not the smoothed one, so the blend restarts
     /// from raw velocity each frame.
     /// </summary>
-    private Vector3 lastRot;
+    private Vector3 lastDir;
 	
 	
 	public SmoothFollow()
@@ -34,14 +34,14 @@ public class SmoothFollow : MonoBehaviour
             heightDamping = 2;
             rotationDamping = 3;
             Damping = 3;
-            lastRot = Vector3.zero;
+            lastDir = Vector3.zero;
 		}
 	
 	public virtual void Start()
 	{
         // Early out if we don't have a target, as LateUpdate does
         if (!target) return;
-        lastRot = (target.position - transform.position).normalized;
+        lastDir = (target.position - transform.position).normalized;
 	}
 
 	public virtual void LateUpdate()
@@ -49,25 +49,25 @@ public class SmoothFollow : MonoBehaviour
 		// Early out if we don't have a target
 		if (!target) return;
         Debug.Log("Distance: " + (target.position - transform.position).sqrMagnitude);
-        Vector3 rotThist;
+        Vector3 thisDir;
         // Below a squared speed of 0.1 (about 0.32 units per second) the camera trails along world
         // +z instead of a jittery velocity direction.
         if ((target.rigidbody.velocity.sqrMagnitude > 0.1))
         {
-            rotThist = target.rigidbody.velocity.normalized;
+            thisDir = target.rigidbody.velocity.normalized;
         }
         else
         {
-            rotThist = new Vector3(0, 0, 1);
+            thisDir = new Vector3(0, 0, 1);
         }
 			
 		// Calculate the wanted height
 		var wantedHeight = target.position.y + height;
 		
-        Vector3 curDir = lastRot;
-        curDir = Vector3.Lerp(curDir, rotThist, rotationDamping * Time.deltaTime);
+        Vector3 curDir = lastDir;
+        curDir = Vector3.Lerp(curDir, thisDir, rotationDamping * Time.deltaTime);
         curDir = curDir.normalized;
-        lastRot = rotThist;
+        lastDir = thisDir;
 		// Damp the height
 		var currentHeight = transform.position.y;
 		// Uses a fixed rate of 16 rather than heightDamping, so vertical catch-up is much faster
@@ -77,8 +77,7 @@ public class SmoothFollow : MonoBehaviour
         wantedPosition -= curDir * distance;
         wantedPosition.y = currentHeight;
         //ensure that the height is over the ground
-        RaycastHit Ray = new RaycastHit();
-        RaycastHit hitpoint = Ray;
+        RaycastHit hitpoint = new RaycastHit();
         // Casts straight down from 1000 to -1000 under the wanted spot; ground outside that band
         // is ignored.
         if (Physics.Linecast(new Vector3(wantedPosition.x, 1000, wantedPosition.z), new Vector3(wantedPosition.x, -1000, wantedPosition.z), out hitpoint))

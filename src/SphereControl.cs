@@ -104,15 +104,15 @@ public class SphereControl : MonoBehaviour {
 	protected void OnCollisionEnter(Collision collisionInfo) {
 		// Vibration threshold is 9 for non-terrain hits, 14 when landing on terrain and 20 when
 		// already grounded.
-		int threashold = 9;
+		int threshold = 9;
 		
 		if (collisionInfo.gameObject.name == "Terrain")
 		{
-			threashold = isGrounded ? 20 : 14;	
+			threshold = isGrounded ? 20 : 14;	
 			isGrounded = true; 
 		}
    
-        if ((collisionInfo.impactForceSum.magnitude > threashold) && ((TouchDevice)device != null)) {
+        if ((collisionInfo.impactForceSum.magnitude > threshold) && (device != null)) {
             BMConnection.getInstance().Vibrate(device);
         }
     }

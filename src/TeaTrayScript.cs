@@ -31,13 +31,13 @@ public class TeaTrayScript : MonoBehaviour {
 		// frame subtracts 1x.
 		if (mrServeTime>2 && mbGameover ==false)
 		{
-			string lToWho = "ERROR";
-			if (GameManagerScript.mnDifficulty == -1)lToWho = "AT RANDOM DIFFICULTY";
-			if (GameManagerScript.mnDifficulty == 0)lToWho = "AT EASY DIFFICULTY";
-			if (GameManagerScript.mnDifficulty == 1)lToWho = "AT MEDIUM DIFFICULTY";
-			if (GameManagerScript.mnDifficulty == 2)lToWho = "LIKE A SIR";
+			string lDifficultyText = "ERROR";
+			if (GameManagerScript.mnDifficulty == -1)lDifficultyText = "AT RANDOM DIFFICULTY";
+			if (GameManagerScript.mnDifficulty == 0)lDifficultyText = "AT EASY DIFFICULTY";
+			if (GameManagerScript.mnDifficulty == 1)lDifficultyText = "AT MEDIUM DIFFICULTY";
+			if (GameManagerScript.mnDifficulty == 2)lDifficultyText = "LIKE A SIR";
 			GameManagerScript.AddEvent("YOU HAVE SUCCESFULLY OVERCOME ADVERSITY");
-			GameManagerScript.AddEvent(lToWho);
+			GameManagerScript.AddEvent(lDifficultyText);
 			mAMScript.ProgressSuccess();
 			mbGameover = true;
 			GameManagerScript.mbFreezeTime = true;

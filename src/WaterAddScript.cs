@@ -138,8 +138,7 @@ public class WaterAddScript : MonoBehaviour {
 	#if !UNITY_IPHONE
 	void xOnGUI()
 	{
-        Vector3 pos = new Vector3();
-		pos = transform.position;
+        Vector3 pos = transform.position;
         Vector3 lScreenPos = Camera.main.WorldToScreenPoint(pos);
         lScreenPos.y = Camera.main.GetScreenHeight() - lScreenPos.y;
 

@@ -29,16 +29,16 @@ public class easyMove : MonoBehaviour
 	
 	public virtual void OnGUI()
 	{
-		var tempTouch = BMConnection.ControllerDevice;
-		if (tempTouch != null && !(tempTouch.touches == null))
+		var device = BMConnection.ControllerDevice;
+		if (device != null && !(device.touches == null))
 		{
 			var line = "Touches: \n";
-			for(var i=0;i < tempTouch.touches.Length; i++)
+			for(var i=0;i < device.touches.Length; i++)
 			{
 				// Each touch's normalised 0..1 position scales to screen pixels, e.g. x 0.5 on a
 				// 1024-wide screen draws at 512.
-				GUI.Box(new Rect(tempTouch.touches[i].NormalisedPosition.x*Camera.main.GetScreenWidth(), tempTouch.touches[i].NormalisedPosition.y*Camera.main.GetScreenHeight(), 10, 10), tempTouch.touches[i].touchID.ToString());
-				line = ""+line + tempTouch.touches[i].phase+" "+ tempTouch.touches[i].NormalisedPosition.y+" \n";
+				GUI.Box(new Rect(device.touches[i].NormalisedPosition.x*Camera.main.GetScreenWidth(), device.touches[i].NormalisedPosition.y*Camera.main.GetScreenHeight(), 10, 10), device.touches[i].touchID.ToString());
+				line = ""+line + device.touches[i].phase+" "+ device.touches[i].NormalisedPosition.y+" \n";
 			}
 			GUI.Label (new Rect (16,16,100,100), line);
 		}
