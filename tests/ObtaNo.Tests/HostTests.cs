@@ -78,6 +78,8 @@ namespace ObtaNo.Tests
 		[Fact]
 		public void FailedConnectIsNotified()
 		{
+			// Earlier tests' notifications may fill the stack, and one more would be dropped.
+			Assert.True(host.RunUntil(() => UnityEngine.Object.FindObjectsOfType(typeof(BMPopupNotification)).Length == 0, 15000));
 			int mark = host.Registry.Mark();
 			PhoneStub phone = new PhoneStub("Gone");
 			phone.Start();
