@@ -764,7 +764,7 @@ public class BMConnection : MonoBehaviour
 		// Web version
 		int port = device.GetAddress().reliablePort;
 		string address = device.GetAddress().address.ToString();
-		// Port 8000 is the timeout for fetching the policy from the device's reliable port.
+		// 8000 ms is the timeout for fetching the policy from the device's reliable port.
 		if( !Application.webSecurityEnabled || Security.PrefetchSocketPolicy( address, port, 8000 ) ) 
 		{
 			connection.ConnectDevice( device );
